@@ -1,0 +1,131 @@
+/*
+ * Routes one of two inputs to a single "Output". Execute takes the selector from the Control port
+ * when it is linked, otherwise from the Control property. A value of 0 forwards "Input 0" and any
+ * other value forwards "Input 1". The first connection creates Output, typed like the connecting
+ * source, and every connection retypes both data inputs to the source's type.
+ */
+using Jaldefen.Mve.Core;
+using Jaldefen.Mve;
+using Jaldefen.Mve.Numerics;
+
+namespace Jaldefen.Mve.Elementals
+{
+	/// <summary>
+	/// Module switches data from its two ports depending on control port
+	/// </summary>
+	internal class GenericJunction : Module
+	{
+		private bool changed;
+		
+		/// <summary>
+		/// Selector value: 0 picks Input 0; any other value, including negatives, picks Input 1.
+		/// </summary>
+		private int control;
+
+		private InPort p0; // input port 0
+		private InPort p1; // input port 1
+		private OutPort o; // output port 
+		public int Control
+		{
+			get
+			{
+				return control;
+			}
+			set
+			{
+				control=value;
+				changed=true;
+			}
+		}
+
+		/// <summary>
+		/// with positive ports (input[0] and input[1]) and with negative ports (output)  
+		/// </summary>
+		public GenericJunction() : base()
+		{
+			AddInPort("Input 0",typeof(Core.IDataObject),true,false);
+			AddInPort("Input 1",typeof(Core.IDataObject),true,false);
+			AddInPort("Control",typeof(Integer),false,true);
+			p0=GetInPort("Input 0");
+			p1=GetInPort("Input 1");
+			PortConnecting+=new Module.PortConnectingEventHandler(GenericJunction_PortConnecting);
+			PortDisconnecting+=new PortDisconnectingEventHandler(GenericJunction_PortDisconnecting);
+		}
+
+		/// <summary>
+		/// Is called when disconnecting some port. When one of the "Input" ports is disconnected its
+		/// output negative port "Output" is removed.
+		/// </summary>
+		private void GenericJunction_PortDisconnecting(object source, InPort portTo, out bool allowed)
+		{
+			allowed=true;
+			if(portTo==p0)
+			{
+				p0=null;
+				if(p1==null)
+				{
+					RemoveOutPort("Output");
+					p1.PortType=typeof(Core.IDataObject);
+					p0.PortType=typeof(Core.IDataObject);
+				}
+			}
+			
+			if(portTo==p1)
+			{
+				p1=null;
+				if(p0==null)
+				{
+					RemoveOutPort("Output");
+					p1.PortType=typeof(Core.IDataObject);
+					p0.PortType=typeof(Core.IDataObject);
+				}
+			}						
+		}
+
+
+		/// <summary>
+		/// Is called when connecting some port. When one of the "Input" ports is connected its
+		/// output negative port "Output" is added.
+		/// </summary>
+		private void GenericJunction_PortConnecting(object source, OutPort portFrom, InPort portTo, out bool allowed)
+		{
+			allowed=true;
+			// Output is created only once; o keeps it for all later connections.
+			if(o==null)
+			{
+				AddOutPort("Output",portFrom.PortType);
+				o=GetOutPort("Output");
+			}
+			p0.PortType=portFrom.PortType;
+			p1.PortType=portFrom.PortType;
+		}
+
+
+		/// <summary>
+		/// Performs module's action.
+		/// </summary>
+		public override void Execute() 
+		{
+			// A linked Control port overrides the property on every run and overwrites the stored
+			// field, so the last received value remains after the link is removed.
+			if(GetInPort("Control").Link!=null)			
+			{
+				Integer i=(Integer)GetInput("Control");
+				control=i.Value;
+			}
+			if(control==0)
+			{
+				// Only the selected input is updated this run; the other input is not touched.
+				UpdateInput("Input 0");
+				// IsDataSame of the chosen input tells downstream whether the forwarded object
+				// changed.
+				SetOutput("Output", GetInput("Input 0"),IsDataSame("Input 0"));
+			}											
+			else
+			{
+				UpdateInput("Input 1");
+				SetOutput("Output", GetInput("Input 1"),IsDataSame("Input 1"));
+			}
+		}
+	}
+}

@@ -1,0 +1,125 @@
+using System;
+using System.Xml;
+using Jaldefen.Mve.Core;
+
+namespace Jaldefen.Mve.Numerics
+{
+    /// <summary>
+    /// Source of n-dimensional vector.
+    /// </summary>
+    [ModuleInfo("Alex Sample", "Source of n-dimensional vector.", Assemblied="2004-09-4", IconName="VectorSource.ico")]
+    [PortInfo("output", "n-dimensional vector")]
+    public class VectorSource : Module
+    {
+        internal IVector vect;
+
+        /// <summary>
+        /// Constructor.
+        /// </summary>
+        public VectorSource()
+        {
+            AddOutPort("output", typeof(VectorND));
+            vect = new VectorND(new double[1]);
+        }
+
+        public override void Execute()
+        {
+            SetOutput("output", vect);
+        }
+
+        /// <summary>
+        /// Gets VectorSourceSetup to setup the module through user interface.
+        /// </summary>
+        /// <returns></returns>
+        public override ModuleSetup InvokeSetup()
+        {
+            return new VectorSourceSetup(this);
+        }
+
+        /// <summary>
+        /// Parses the vector from the config element.
+        /// </summary>
+        /// <param name="config">Xml element which contains the config string.</param>
+        public override void ReadConfig(XmlElement config)
+        {
+            string[] s;
+            VectorND vect;
+
+            s = config.InnerText.Trim().Split(' ');
+            if (s.Length == 1 && s[0].Length < 1) return;
+            vect = new VectorND(new double[s.Length]);
+            try
+            {
+                int i = 0;
+                foreach (string d in s)
+                {
+                    vect[i] = double.Parse(d, Globals.nfi);
+                    i++;
+                }
+            }
+            catch (FormatException)
+            {
+                throw new MveException(this, "Incorrect number format in Config file.");
+            }
+
+            switch (config.Attributes["type"].Value)
+            {
+                case "Vector2D":
+                    this.Vect = (Vector2D) vect;
+                    break;
+                case "Vector3D":
+                    this.Vect = (Vector3D) vect;
+                    break;
+                case "VectorND":
+                    this.Vect = vect;
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Writes the vector type and values to the config element.
+        /// </summary>
+        /// <param name="config">Xml element for the config string.</param>
+        public override void WriteConfig(XmlElement config)
+        {
+            config.SetAttribute("type", vect.GetType().Name);
+            switch (vect.GetType().Name)
+            {
+                case "Vector2D":
+                    Vector2D tmp2 = (Vector2D)vect;
+                    config.InnerText = tmp2.X.ToString(Globals.nfi)
+                        + " " + tmp2.Y.ToString(Globals.nfi);
+                    break;
+                case "Vector3D":
+                    Vector3D tmp3 = (Vector3D)vect;
+                    config.InnerText = tmp3.X.ToString(Globals.nfi) + " "
+                        + tmp3.Y.ToString(Globals.nfi) + " " + tmp3.Z.ToString(Globals.nfi);
+                    break;
+                case "VectorND":
+                    {
+                        foreach (double x in ((VectorND)vect).Values)
+                        {
+                            double d = (double)x;
+                            config.InnerText += d.ToString(Globals.nfi) + " ";
+                        }
+                        break;
+                    }
+            }
+        }
+
+        // Services
+        internal IVector Vect
+        {
+            get { return this.vect; }
+            set
+            {
+                if (vect.GetType()!=value.GetType())
+                {
+                    RemoveOutPort("output");
+                    AddOutPort("output",value.GetType());
+                }
+                vect = value;
+            }
+        }
+    }
+}
