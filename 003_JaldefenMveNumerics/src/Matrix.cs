@@ -85,7 +85,7 @@ namespace Jaldefen.Mve.Numerics
       for (int i = 0; i < height; i++) {
         string readText = xmlTextReader.ReadElementString("Row");
         xmlTextReader.ReadEndElement();
-        string[] readTokens = readText.Split((char)' ', width);
+        string[] readTokens = readText.Split(new char[] { ' ' }, width);
         for (int j = 0; j < width; j++) {
           matrix[i*width+j] = double.Parse(readTokens[j], Globals.nfi);
         }
