@@ -3,6 +3,7 @@ using Jaldefen.Mve.Core;
 using Jaldefen.Mve.Visualization;
 using Jaldefen.Mve.Numerics;
 using System.ComponentModel;
+using MveInt = Jaldefen.Mve.Numerics.Integer;
 
 namespace Jaldefen.Bradenor.TetrahedraSlices
 {
@@ -240,7 +241,7 @@ namespace Jaldefen.Bradenor.TetrahedraSlices
                     for (int k = 0; k < sizes[2]; k++)
                     {
                         coordinates.Add(new Point3D(i, j, k));
-                        valuesList.Add(new Scalar((int)(MveInt)values[new int[] { i, j, k }]));
+                        valuesList.Add((Scalar)values[new int[] { i, j, k }]);
                         //if i,j,k point is the lowest corner of a cube
                         if ((i < _sizel1) && (j < _sizem1) && (k < _sizen1))
                         {

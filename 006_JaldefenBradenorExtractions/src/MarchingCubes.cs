@@ -6,6 +6,7 @@ using Jaldefen.Mve.Core;
 using Jaldefen.Mve.Visualization;
 using Jaldefen.Mve.Numerics;
 using Jaldefen.Mve.Strings;
+using MveInt = Jaldefen.Mve.Numerics.Integer;
 
 namespace Jaldefen.Bradenor.Extractions
 {

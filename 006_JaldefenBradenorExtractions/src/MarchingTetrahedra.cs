@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Jaldefen.Mve.Core;
 using Jaldefen.Mve.Numerics;
 using Jaldefen.Mve.Visualization;
+using MveInt = Jaldefen.Mve.Numerics.Integer;
 
 namespace Jaldefen.Bradenor.Extractions {
 	[PortInfo("InTetrahedra", "This value defines into how many tetrahedra wil be cube divided (5 or 6).\nNon-required input port.")]

@@ -133,7 +133,7 @@ namespace Jaldefen.Bradenor.Extractions
 
       private void ParseMainBlock(string block)
       {
-         string[] lines = Regex.Split(block, "\r\n|\r|\n",
+         string[] lines = Regex.Split(block, @"\r\n|\r|\n",
                             RegexOptions.IgnorePatternWhitespace);
          int index = -1;
          if (lines.Length < 8)
@@ -181,7 +181,7 @@ namespace Jaldefen.Bradenor.Extractions
       private void ParseOtherBlocks(string block, Blocks blocks)
       {
 
-         string[] lines = Regex.Split(block, "\r\n|\r|\n",
+         string[] lines = Regex.Split(block, @"\r\n|\r|\n",
                             RegexOptions.IgnorePatternWhitespace);
          if (lines.Length < 5)
          {

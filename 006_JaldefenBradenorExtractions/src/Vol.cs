@@ -4,7 +4,7 @@ using Jaldefen.Mve.Strings;
 using Jaldefen.Mve.Visualization;
 using Jaldefen.Mve.Numerics;
 using Jaldefen.Mve.Core;
-using Jaldefen.Mve.Core.Module;
+using static Jaldefen.Mve.Core.Module;
 
 namespace Jaldefen.Bradenor.Extractions
 {

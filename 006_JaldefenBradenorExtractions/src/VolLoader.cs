@@ -102,7 +102,7 @@ namespace Jaldefen.Bradenor.Extractions
             //If the .VOL format is the file extension read the data
             if (volFileName.EndsWith(".vol") || volFileName.EndsWith(".VOL"))
             {
-                vifFileName = volFileName.ToLower().Replace(".vol", ".vif");
+                vifFileName = Path.ChangeExtension(volFileName, ".vif");
 
                 if (File.Exists(vifFileName))
                 {
