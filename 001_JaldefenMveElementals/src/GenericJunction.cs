@@ -1,8 +1,9 @@
 /*
  * Routes one of two inputs to a single "Output". Execute takes the selector from the Control port
  * when it is linked, otherwise from the Control property. A value of 0 forwards "Input 0" and any
- * other value forwards "Input 1". The first connection creates Output, typed like the connecting
- * source, and every connection retypes both data inputs to the source's type.
+ * other value forwards "Input 1". The first data input connection creates Output, typed like the
+ * connecting source, and every data input connection retypes both data inputs to the source's type.
+ * Once both data inputs are disconnected, Output is removed and the inputs take IDataObject again.
  */
 using Jaldefen.Mve.Core;
 using Jaldefen.Mve;
@@ -53,18 +54,18 @@ namespace Jaldefen.Mve.Elementals
 		}
 
 		/// <summary>
-		/// Is called when disconnecting some port. When one of the "Input" ports is disconnected its
-		/// output negative port "Output" is removed.
+		/// Is called when disconnecting some port. When the last linked "Input" port is disconnected
+		/// the output negative port "Output" is removed and both inputs take IDataObject again.
 		/// </summary>
 		private void GenericJunction_PortDisconnecting(object source, InPort portTo, out bool allowed)
 		{
 			allowed=true;
 			if(portTo==p0)
 			{
-				p0=null;
-				if(p1==null)
+				if(p1.Link==null)
 				{
 					RemoveOutPort("Output");
+					o=null;
 					p1.PortType=typeof(Core.IDataObject);
 					p0.PortType=typeof(Core.IDataObject);
 				}
@@ -72,10 +73,10 @@ namespace Jaldefen.Mve.Elementals
 			
 			if(portTo==p1)
 			{
-				p1=null;
-				if(p0==null)
+				if(p0.Link==null)
 				{
 					RemoveOutPort("Output");
+					o=null;
 					p1.PortType=typeof(Core.IDataObject);
 					p0.PortType=typeof(Core.IDataObject);
 				}
@@ -90,7 +91,10 @@ namespace Jaldefen.Mve.Elementals
 		private void GenericJunction_PortConnecting(object source, OutPort portFrom, InPort portTo, out bool allowed)
 		{
 			allowed=true;
-			// Output is created only once; o keeps it for all later connections.
+			// The Control port leaves Output and the data inputs as they are.
+			if(portTo!=p0 && portTo!=p1)
+				return;
+			// Output is created on the first connection after both inputs were free.
 			if(o==null)
 			{
 				AddOutPort("Output",portFrom.PortType);

@@ -260,5 +260,14 @@ namespace Jaldefen.Mve.Elementals
                 throw new MveException((Type)null, "Bad data format in XML file.");
             }
         }
+
+		/// <summary>
+		///  Called when user wants to set up this module
+		/// </summary>
+		/// <returns>Setup object (derived from ModuleSetup)</returns>
+		public override ModuleSetup InvokeSetup()
+		{
+			return (new XmlLoaderSetup(this));
+		}
 	}
 }
