@@ -180,6 +180,22 @@ namespace Jaldefen.Mve.Tests
 		}
 
 		[Fact]
+		public void VolLoaderTakesTheFileNameFromALinkedMveString()
+		{
+			MapModule map = new MapModule();
+			VolLoader loader = Sphere.Loader(map, 1);
+			string xml = Path.Combine(Path.GetDirectoryName(loader.FileName), "name.xml");
+			using (XmlTextWriter writer = new XmlTextWriter(xml, System.Text.Encoding.UTF8) { Formatting = Formatting.Indented })
+				XmlSaver.WriteDataObjectXML(writer, (MveString)loader.FileName);
+			loader.FileName = "missing.vol";
+			XmlLoader name = (XmlLoader)map.AddModule("name", typeof(XmlLoader));
+			name.FileName = xml;
+			Link(map, name, "Output", loader, "FileName");
+			Run(map);
+			Assert.Equal(new[] { 12, 12, 12 }, ((RegGridND)Sphere.Out(loader, "Out")).GetPointAttrs("Values").Lengths);
+		}
+
+		[Fact]
 		public void VolLoaderReportsMissingVifWrongExtensionAndShortData()
 		{
 			string dir = Sphere.Dir();
