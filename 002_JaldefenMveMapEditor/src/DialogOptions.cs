@@ -3,8 +3,6 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using Jaldefen.Mve.Core;
-using Jaldefen.Mve.Utils;
-using MveCore;
 
 namespace Jaldefen.Mve.MapEditor
 {

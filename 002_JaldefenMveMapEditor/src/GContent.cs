@@ -439,7 +439,7 @@ namespace Jaldefen.Mve.MapEditor
 		}
 		private void edit_Validating(object sender, CancelEventArgs evn)
 		{
-			if ( !NameValidate() )
+			if ( edit.Visible && !NameValidate() )
 			{
 				evn.Cancel = true;
 			}

@@ -5,7 +5,6 @@ using System.Collections;
 using System.ComponentModel;
 using System.Windows.Forms;
 using System.Threading;
-using System.Reflection;
 using System.IO;
 using Jaldefen.Mve.Core;
 

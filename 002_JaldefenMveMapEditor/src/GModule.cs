@@ -407,12 +407,23 @@ namespace Jaldefen.Mve.MapEditor
 
 		private void OnStateChanged (object source, ModuleState newState)
 		{
+			// raised on the run's thread; the controls belong to the window's thread
+			if (InvokeRequired)
+			{
+				BeginInvoke (new Module.StateChangedEventHandler (OnStateChanged), source, newState);
+				return;
+			}
 			if (((MapEditor)gMap.MdiParent).ShowStatusChange)
 				gContent.State = newState;
 		}
 
-		private void OnProgressInfo (object source, double progress)
+		private void OnProgressInfo (object source, float progress)
 		{
+			if (InvokeRequired)
+			{
+				BeginInvoke (new Module.ProgressInfoChangedEventHandler (OnProgressInfo), source, progress);
+				return;
+			}
 			gContent.ProgressBar = progress;
 		}
 

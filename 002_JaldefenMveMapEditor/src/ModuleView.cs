@@ -418,9 +418,9 @@ namespace Jaldefen.Mve.MapEditor
 			try
 			{
 				Assembly assembly = Assembly.LoadFrom(file);
-				Module[] modules = assembly.GetModules();
+				System.Reflection.Module[] modules = assembly.GetModules();
 				Type[] types;
-				foreach (Module module in modules)
+				foreach (System.Reflection.Module module in modules)
 				{
 					types = module.GetTypes();
 					foreach (Type type in types)

@@ -230,7 +230,7 @@ namespace Jaldefen.Mve.Core
 				item.SetAttribute("setup", module.SetupPosition.X + " " + module.SetupPosition.Y + " "
 					+ module.GuifiedSetupSize.Width + " " + module.GuifiedSetupSize.Height);
 				for (int side = 0; side < 4; side++)
-					if (module.PortPermutations[side] != null)
+					if (module.PortPermutations[side] != null && module.PortPermutations[side].Count > 0)
 					{
 						XmlElement order = doc.CreateElement("ports");
 						order.SetAttribute("side", side.ToString());
