@@ -34,6 +34,8 @@ namespace Jaldefen.Mve.MapEditor
       this.gModule = gModule;
 
       InitializeComponent();
+      // Mono would scale the window to its own font at each show, and the stored size with it
+      AutoScale = false;
       // If InvokeSetup returns null, the dialog keeps the designer layout with an empty group box.
       if ((moduleSetup = gModule.Module.InvokeSetup()) != null) {
         moduleSetup.Parent = setupGroup;

@@ -434,17 +434,20 @@ namespace Jaldefen.Mve.MapEditor
 		{
 			if( evn.KeyChar == '\r' )
 			{
-				NameValidate();
+				NameValidate(true);
 			}
 		}
 		private void edit_Validating(object sender, CancelEventArgs evn)
 		{
-			if ( edit.Visible && !NameValidate() )
+			// Mono validates again as the editor gets active after the warning of Return, and breaks a
+			// change of focus that is cancelled or shows a message: here a taken name is dropped
+			if ( edit.Visible && !NameValidate(false) )
 			{
-				evn.Cancel = true;
+				edit.Text = name.Text;
+				NameValidate(false);
 			}
 		}
-		private bool NameValidate()
+		private bool NameValidate(bool warn)
 		{
 			if ( name.Text == edit.Text )
 			{
@@ -475,7 +478,8 @@ namespace Jaldefen.Mve.MapEditor
 			}
 			catch(MveException evn)
 			{
-				MapEditor.ErrorDialog(gModule.GMap.MapEditor, evn, ExceptionState.Warning);
+				if ( warn )
+					MapEditor.ErrorDialog(gModule.GMap.MapEditor, evn, ExceptionState.Warning);
 				// selects the text so the user can rewrite it if necessary
 				edit.SelectAll();
 				return false;

@@ -956,7 +956,12 @@ namespace Jaldefen.Mve.MapEditor
 		public override void Refresh()
 		{
 			if(refreshAllow)
+			{
+				// Mono repaints only the direct children: the contents show the selection
+				foreach(GModule gModule in Controls)
+					gModule.GContent.Invalidate();
 				base.Refresh();
+			}
 		}
 		
 		internal void Refresh(bool noneGraphics)

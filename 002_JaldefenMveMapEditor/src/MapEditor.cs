@@ -198,7 +198,7 @@ namespace Jaldefen.Mve.MapEditor
 			this.toolBar.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
 				this.buttonRun, this.buttonStop, this.numericRuns});
 			this.toolBar.Name = "toolBar";
-			this.numericRuns.Control.MinimumSize = new System.Drawing.Size(60, 0);
+			this.numericRuns.Control.MinimumSize = new System.Drawing.Size(80, 0);
 			this.numericRuns.Minimum = new decimal(1);
 			this.numericRuns.Maximum = new decimal(1000000);
 			this.numericRuns.ToolTipText = "Count of runs";
@@ -301,6 +301,11 @@ namespace Jaldefen.Mve.MapEditor
 
 		private void flushTimer_Tick(object sender, EventArgs evn)
 		{
+			// Mono hangs on scrolling a window while a form of another thread (a module's window)
+			// runs its own message loop: the text waits until that window closes
+			foreach (Form form in Application.OpenForms)
+				if (form.InvokeRequired)
+					return;
 			string text;
 			object[] rows;
 			lock (pendingOutput)
@@ -462,6 +467,8 @@ namespace Jaldefen.Mve.MapEditor
 		{
 			// Mono would scale the map's modules to its own font on the first show
 			map.AutoScale = false;
+			// Mono does not activate anything when the last map closes: the items follow after it
+			map.FormClosed += delegate { BeginInvoke(new Action<EventArgs>(OnMdiChildActivate), EventArgs.Empty); };
 			map.MdiParent = this;
 			map.Show();
 		}

@@ -22,7 +22,8 @@ namespace Jaldefen.Mve.Numerics
         public VectorRendererPanel(IVector data)
         {
             this.data = data;
-            Text = data.ToString();
+            // an unlinked Input gives no vector: the window then stays empty
+            Text = data == null ? "No vector" : data.ToString();
             BackColor = Color.White;
             ClientSize = new Size(320, 320);
             SetStyle(ControlStyles.ResizeRedraw | ControlStyles.OptimizedDoubleBuffer | ControlStyles.AllPaintingInWmPaint, true);
@@ -34,6 +35,8 @@ namespace Jaldefen.Mve.Numerics
         protected override void OnPaint(PaintEventArgs e)
         {
             base.OnPaint(e);
+            if (data == null)
+                return;
             Graphics g = e.Graphics;
             g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
             // the largest component fills the half of the smaller side
