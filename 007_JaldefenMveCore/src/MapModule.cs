@@ -47,10 +47,10 @@ namespace Jaldefen.Mve.Core
 			else
 			{
 				foreach (InPort port in module.InPorts)
-					Unlink(port);
+					port.Unlink();
 				foreach (OutPort port in module.OutPorts)
 					foreach (InPort inPort in new ArrayList(port.links))
-						Unlink(inPort);
+						inPort.Unlink();
 			}
 			if (module.group != null)
 				module.group.Modules.Remove(module);
@@ -156,15 +156,7 @@ namespace Jaldefen.Mve.Core
 				throw new MveException(to.Owner, "The ports are not connected.");
 			if (!to.Owner.OnPortDisconnecting(to))
 				throw new MveConnectException(to.Owner, to.Owner.Name + " refused to remove the connection.");
-			Unlink(to);
-		}
-
-		private static void Unlink(InPort to)
-		{
-			if (to.link != null)
-				to.link.links.Remove(to);
-			to.link = null;
-			to.Path.Clear();
+			to.Unlink();
 		}
 
 		#endregion

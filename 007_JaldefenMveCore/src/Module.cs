@@ -114,12 +114,8 @@ namespace Jaldefen.Mve.Core
 			OutPort port = GetOutPort(name);
 			if (port == null)
 				return;
-			foreach (InPort inPort in port.links)
-			{
-				inPort.link = null;
-				inPort.Path.Clear();
-			}
-			port.links.Clear();
+			foreach (InPort inPort in new ArrayList(port.links))
+				inPort.Unlink();
 			outPorts.Remove(port);
 			OnPortsChanged(port, PortChangeType.Remove);
 		}

@@ -73,6 +73,15 @@ namespace Jaldefen.Mve.Core
 		public OutPort Link { get { return link; } }
 		/// <summary>Control points of the incoming connection.</summary>
 		public ArrayList Path { get { return path; } }
+
+		/// <summary>Drops the link and its control points.</summary>
+		internal void Unlink()
+		{
+			if (link != null)
+				link.links.Remove(this);
+			link = null;
+			path.Clear();
+		}
 	}
 
 	/// <summary>An output port: holds the data the owner set and feeds any number of inputs.</summary>
