@@ -96,10 +96,11 @@ namespace Jaldefen.Mve.Core
 		{
 			if (cancel)
 				throw new OperationCanceledException();
-			foreach (InPort port in module.InPorts)
-				if (port.Link != null)
-					Globals.Write(2, module.Name + ": " + port.Name
-						+ (module.IsDataSame(port.Name) ? " unchanged" : " changed"));
+			if (Globals.DebugLevels[2] != 0)
+				foreach (InPort port in module.InPorts)
+					if (port.Link != null)
+						Globals.Write(2, module.Name + ": " + port.Name
+							+ (module.IsDataSame(port.Name) ? " unchanged" : " changed"));
 			Globals.Write(1, module.Name + ": start");
 			module.OnStateChanged(ModuleState.Running);
 			module.context = context;
