@@ -31,7 +31,7 @@ namespace Jaldefen.Mve.Tests
 		static readonly Type Descreaser = Type.GetType("Jaldefen.Mve.Elementals.DummyLevelDescreaser, Elementals");
 
 		/// <summary>Standard output of one run of the map.</summary>
-		static string Printed(MapModule map)
+		internal static string Printed(MapModule map)
 		{
 			TextWriter old = Console.Out;
 			StringWriter text = new StringWriter();
@@ -126,6 +126,9 @@ namespace Jaldefen.Mve.Tests
 			File.Delete(intFile);
 			Run(map);
 			Assert.False(File.Exists(intFile));    // unchanged data are not written again
+			intSaver.FileName = mapFile;
+			Run(map);
+			Assert.Contains("Integer", File.ReadAllText(mapFile));    // but are to a new file name
 			File.Delete(vectorFile);
 			File.Delete(mapFile);
 		}
@@ -185,6 +188,13 @@ namespace Jaldefen.Mve.Tests
 			Link(map, junction, "Output", sink, "in");
 			Run(map);
 			Assert.Equal(new[] { 0, 2, 2 }, new[] { first.Runs, second.Runs, sink.Runs });
+
+			first.Unchanged = second.Unchanged = true;
+			control.Value = 0;
+			Run(map);
+			Assert.False(sink.SawSame);    // a switch of input changes Output
+			Run(map);
+			Assert.True(sink.SawSame);
 		}
 
 		[Fact]

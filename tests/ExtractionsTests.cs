@@ -220,9 +220,10 @@ namespace Jaldefen.Mve.Tests
 			VolLoader loader = Sphere.Loader(map, 2);
 			Module cubes = map.AddModule("cubes", typeof(MarchingCubes));
 			Link(map, loader, "Out", cubes, "InRegGridND");
-			Run(map);
+			string printed = ElementalsTests.Printed(map);
 			IDataObject mesh = Sphere.Out(cubes, "Out");
 			Check(Read(mesh), 2, Iso(loader, 50));
+			Assert.Contains("Triangles:       " + Read(mesh).T.Count + "\n", printed);
 			Run(map);
 			Assert.Same(mesh, Sphere.Out(cubes, "Out"));
 		}
@@ -278,9 +279,11 @@ namespace Jaldefen.Mve.Tests
 			}
 			else
 				mt.Tetrahedra = tetrahedra;
-			Run(map);
+			string printed = ElementalsTests.Printed(map);
 			Assert.Equal(tetrahedra, mt.Tetrahedra);
-			Check(Read(Sphere.Out(mt, "Out")), 1, Iso(loader, 50), false);
+			Mesh mesh = Read(Sphere.Out(mt, "Out"));
+			Check(mesh, 1, Iso(loader, 50), false);
+			Assert.Contains("Triangles:       " + mesh.T.Count + "\n", printed);
 		}
 
 		[Fact]

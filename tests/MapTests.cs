@@ -114,6 +114,22 @@ namespace Jaldefen.Mve.Tests
 			first.CancelOnRun = runtime;
 			runtime.Execute(5);
 			Assert.Equal(new[] { 1, 0 }, new[] { first.Runs, second.Runs });
+
+			// a stop while a module pulls its input does not mark that module Failed
+			Module lower = map.AddModule("lower", Descreaser);
+			map.RemoveConnection(first.GetOutPort("out"), second.GetInPort("in"));
+			Link(map, first, "out", lower, "Input");
+			Link(map, lower, "Output", second, "in");
+			first.CancelOnRun = null;
+			ModuleState state = ModuleState.Ready;
+			lower.StateChanged += (s, newState) =>
+			{
+				state = newState;
+				if (newState == ModuleState.Running)
+					runtime.CancelExecute(false);
+			};
+			runtime.Execute(1);
+			Assert.Equal(ModuleState.Ready, state);
 		}
 
 		[Fact]

@@ -96,6 +96,10 @@ namespace Jaldefen.Mve.Tests
 			Cut(slicer, tetraGrid, new double[] { 1, 1, 0, -9.1 });
 			Assert.Same(tetraGrid, Sphere.Out(tetra, "output"));
 			Assert.Equal(loaded, loader.GetOutPort("Out").version);
+
+			plane.Vect = new VectorND(new double[] { 0, 0, 1, -100 });
+			Run(map);
+			Assert.Null(((UnstrGrid)Sphere.Out(slicer, "output")).Points);    // nothing cut: an empty grid
 		}
 
 		/// <summary>

@@ -115,6 +115,8 @@ namespace Jaldefen.Mve.Elementals
 			if(GetInPort("Control").Link!=null)			
 			{
 				Integer i=(Integer)GetInput("Control");
+				// a switch by the Control input marks Output changed, as one by the property does
+				changed|=(i.Value==0)!=(control==0);
 				control=i.Value;
 			}
 			if(control==0)
@@ -122,14 +124,15 @@ namespace Jaldefen.Mve.Elementals
 				// Only the selected input is updated this run; the other input is not touched.
 				UpdateInput("Input 0");
 				// IsDataSame of the chosen input tells downstream whether the forwarded object
-				// changed.
-				SetOutput("Output", GetInput("Input 0"),IsDataSame("Input 0"));
+				// changed; a switch of input since the last run marks it changed too.
+				SetOutput("Output", GetInput("Input 0"),IsDataSame("Input 0")&&!changed);
 			}											
 			else
 			{
 				UpdateInput("Input 1");
-				SetOutput("Output", GetInput("Input 1"),IsDataSame("Input 1"));
+				SetOutput("Output", GetInput("Input 1"),IsDataSame("Input 1")&&!changed);
 			}
+			changed=false;
 		}
 	}
 }

@@ -1,10 +1,10 @@
 /*
  * Writes the data object arriving on "Input" to an XML file and passes the same object on through
  * an "Output" port that exists only while "Input" is connected. Execute skips the file when the
- * inputs are unchanged and a save has already succeeded. Otherwise it opens the file, forwards the
- * input, and serializes it through WriteDataObjectXML. The result is a dataobject element holding
- * a libraries list and a data element tagged with the object's type name, which is the layout
- * XmlLoader reads back. The file name is stored in the module configuration as plain inner text
+ * inputs are unchanged and a save to the current file name has already succeeded. Otherwise it
+ * opens the file, forwards the input, and serializes it through WriteDataObjectXML. The result is
+ * a dataobject element holding a libraries list and a data element tagged with the object's type
+ * name, which is the layout XmlLoader reads back. The file name is stored in the module configuration as plain inner text
  * and is edited through XmlSaverSetup.
  */
 using System;
@@ -28,8 +28,9 @@ namespace Jaldefen.Mve.Elementals
 	{
 		private string fileName;
 		/// <summary>
-		/// Set to true only after the writer closes without an error escaping; from then on, runs
-		/// with unchanged input take the fast path and leave the file alone.
+		/// Set to true only after the writer closes without an error escaping, and back to false by
+		/// a new file name; while true, runs with unchanged input take the fast path and leave the
+		/// file alone.
 		/// </summary>
 		private bool dataSaved;
 
@@ -95,6 +96,7 @@ namespace Jaldefen.Mve.Elementals
 			set
 			{
 				this.fileName=value;
+				dataSaved=false;
 			}
 		}		
 

@@ -71,6 +71,23 @@ namespace Jaldefen.Mve.MapEditor
 			toolTip.SetToolTip(this, text);
 		}
 
+		/// <summary>
+		/// Drags from the port with its tool tip off: in a slow drag it would open under the
+		/// pointer and take the drop.
+		/// </summary>
+		internal new DragDropEffects DoDragDrop(object data, DragDropEffects allowedEffects)
+		{
+			toolTip.Active = false;
+			try
+			{
+				return base.DoDragDrop(data, allowedEffects);
+			}
+			finally
+			{
+				toolTip.Active = true;
+			}
+		}
+
 		protected override void Dispose(bool disposing)
 		{
 			if (disposing)

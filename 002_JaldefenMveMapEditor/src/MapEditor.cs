@@ -114,6 +114,8 @@ namespace Jaldefen.Mve.MapEditor
 			Loader.Step("Loading modules");
 			moduleView = new ModuleView(this);
 			moduleView.Item = itemModuleView;
+			// Mono would scale it to its font when shown: the saved size would grow at each start
+			moduleView.AutoScale = false;
 			moduleView.Owner = this;
 			moduleView.Location = meConfig.GetWindowPosition(MEConfig.MODULE_VIEW, new Point(Screen.PrimaryScreen.WorkingArea.Right - 330, 80));
 			moduleView.Size = meConfig.GetWindowSize(MEConfig.MODULE_VIEW, new Size(230, 480));
@@ -320,10 +322,17 @@ namespace Jaldefen.Mve.MapEditor
 				text = text.Substring(text.Length - 20000);
 			if (text.Length > 0)
 				outputText.AppendText(text);
-			foreach (object[] row in rows)
-				debugTable.Rows.Add(row);
-			if (rows.Length > 0)
-				debugGrid.ScrollTo(debugTable.Rows.Count - 1);
+			// Mono's grid rebuilds all its rows at each added row: the rows go in while it is
+			// unbound, and the Debug window keeps only the newest rows
+			if (rows.Length == 0)
+				return;
+			debugGrid.DataSource = null;
+			for (int i = Math.Max(0, rows.Length - 1000); i < rows.Length; i++)
+				debugTable.Rows.Add((object[])rows[i]);
+			while (debugTable.Rows.Count > 1000)
+				debugTable.Rows.RemoveAt(0);
+			debugGrid.DataSource = debugTable;
+			debugGrid.ScrollTo(debugTable.Rows.Count - 1);
 		}
 
 		protected override void Dispose(bool disposing)

@@ -169,6 +169,8 @@ namespace Jaldefen.Bradenor.TetrahedraSlices
 				this.outputGrid=(graph) ? output.graph25D( scene, candidates, plane, triangleFansName, intensitiesName ) 
 										: output.imagemap( scene, candidates, triangleFansName, intensitiesName );
 			}
+			else
+				this.outputGrid=new UnstrGrid(); // the plane cuts nothing: an empty grid
 			this.ProgressInfo(1.0f);
 		}
 		

@@ -195,7 +195,7 @@ namespace Jaldefen.Bradenor.Extractions
             long t1 = Environment.TickCount;
             ExtractCubesFromDataGrid();
             Console.WriteLine(" {0} ms", Environment.TickCount - t1);
-            Console.WriteLine("\n  Linear interp.: {0}\n  Threshold:      {1}%\n  Triangles:       {2}\n   Points:           {3}\n", linearInterpolation, threshold, indices.Count/3, pts.Count);
+            Console.WriteLine("\n  Linear interp.: {0}\n  Threshold:      {1}%\n  Triangles:       {2}\n   Points:           {3}\n", linearInterpolation, threshold, indices.Count, pts.Count);
             CreateOutput();
         }
 

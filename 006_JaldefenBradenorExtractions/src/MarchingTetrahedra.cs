@@ -81,7 +81,7 @@ namespace Jaldefen.Bradenor.Extractions {
 			long t0 = Environment.TickCount;
 			ExtractCubesFromDataGrid();
 			Console.WriteLine(" {0} ms", Environment.TickCount - t0);
-			Console.WriteLine("\n  Linear interp.: {0}\n  Threshold:      {1}%\n  Triangles:       {2}\n   Points:           {3}\n", linearInterpolation, threshold, this.indices.Count / 3, this.pts.Count);
+			Console.WriteLine("\n  Linear interp.: {0}\n  Threshold:      {1}%\n  Triangles:       {2}\n   Points:           {3}\n", linearInterpolation, threshold, this.indices.Count, this.pts.Count);
             
 			CreateOutput();
 		}

@@ -111,7 +111,7 @@ namespace Jaldefen.Mve.Core
 			}
 			catch (Exception e)
 			{
-				module.OnStateChanged(ModuleState.Failed);
+				module.OnStateChanged(e is OperationCanceledException ? ModuleState.Ready : ModuleState.Failed);
 				MveException mve = e as MveException;
 				if (!Globals.CatchExceptions || e is ThreadAbortException || e is OperationCanceledException
 					|| (mve != null && mve.Module != null && mve.Module != module))
