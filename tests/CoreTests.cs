@@ -41,6 +41,9 @@ namespace Jaldefen.Mve.Tests
 
 	public class CoreTests
 	{
+		internal static readonly Type Junction = Type.GetType("Jaldefen.Mve.Elementals.GenericJunction, Elementals");
+		internal static readonly Type Descreaser = Type.GetType("Jaldefen.Mve.Elementals.DummyLevelDescreaser, Elementals");
+
 		internal static Runtime Run(MapModule map, int runs = 1)
 		{
 			Runtime runtime = new Runtime { Map = map };
@@ -92,7 +95,7 @@ namespace Jaldefen.Mve.Tests
 			MapModule map = new MapModule();
 			IntegerSource source = (IntegerSource)map.AddModule("source", typeof(IntegerSource));
 			Module saver = map.AddModule("saver", typeof(XmlSaver));
-			Module junction = map.AddModule("junction", Type.GetType("Jaldefen.Mve.Elementals.GenericJunction, Elementals"));
+			Module junction = map.AddModule("junction", Junction);
 			ArrayList changes = new ArrayList();
 			saver.PortsChanged += (s, port, change) => changes.Add(port.Name + " " + change);
 			junction.PortsChanged += (s, port, change) => changes.Add(port.Name + " " + change);
@@ -122,10 +125,9 @@ namespace Jaldefen.Mve.Tests
 		[Fact]
 		public void ModuleInfoToleratesMissingAttributesAndIcons()
 		{
-			Type junction = Type.GetType("Jaldefen.Mve.Elementals.GenericJunction, Elementals");
 			Assert.NotNull(ModuleInfoAttribute.GetIcon(typeof(IntegerSource)));
-			Assert.NotNull(ModuleInfoAttribute.GetIcon(junction));
-			Assert.Equal("", ModuleInfoAttribute.GetAutor(junction));
+			Assert.NotNull(ModuleInfoAttribute.GetIcon(Junction));
+			Assert.Equal("", ModuleInfoAttribute.GetAutor(Junction));
 			Assert.Equal("Petr Dvorak", ModuleInfoAttribute.GetAutor(typeof(IntegerSource)));
 		}
 

@@ -27,9 +27,6 @@ namespace Jaldefen.Mve.Tests
 
 	public class ElementalsTests
 	{
-		static readonly Type Junction = Type.GetType("Jaldefen.Mve.Elementals.GenericJunction, Elementals");
-		static readonly Type Descreaser = Type.GetType("Jaldefen.Mve.Elementals.DummyLevelDescreaser, Elementals");
-
 		/// <summary>Standard output of one run of the map.</summary>
 		internal static string Printed(MapModule map)
 		{

@@ -12,9 +12,6 @@ namespace Jaldefen.Mve.Tests
 {
 	public class MapTests
 	{
-		static readonly Type Junction = Type.GetType("Jaldefen.Mve.Elementals.GenericJunction, Elementals");
-		static readonly Type Descreaser = Type.GetType("Jaldefen.Mve.Elementals.DummyLevelDescreaser, Elementals");
-
 		[Fact]
 		public void SavedMapLoadsBackWithEverything()
 		{
