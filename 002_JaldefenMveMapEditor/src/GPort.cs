@@ -72,12 +72,13 @@ namespace Jaldefen.Mve.MapEditor
 		}
 
 		/// <summary>
-		/// Drags from the port with its tool tip off: in a slow drag it would open under the
-		/// pointer and take the drop.
+		/// Drags from the port with its tool tip off and hidden (which also stops a pending
+		/// show): in a slow drag it would open under the pointer and take the drop.
 		/// </summary>
 		internal new DragDropEffects DoDragDrop(object data, DragDropEffects allowedEffects)
 		{
 			toolTip.Active = false;
+			toolTip.Hide(this);
 			try
 			{
 				return base.DoDragDrop(data, allowedEffects);
