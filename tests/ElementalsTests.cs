@@ -192,6 +192,10 @@ namespace Jaldefen.Mve.Tests
 			Assert.False(sink.SawSame);    // a switch of input changes Output
 			Run(map);
 			Assert.True(sink.SawSame);
+
+			map.RemoveConnection(second.GetOutPort("out"), junction.GetInPort("Input 1"));
+			map.RemoveConnection(first.GetOutPort("out"), junction.GetInPort("Input 0"));
+			Assert.Null(junction.GetOutPort("Output"));    // freed in the other order, too
 		}
 
 		[Fact]

@@ -86,9 +86,10 @@ namespace Jaldefen.Mve.Elementals
 				}
 				else
 				{
+					XmlTextReader reader = null;
 					try
 					{
-						XmlTextReader reader = new XmlTextReader(this.FileName);
+						reader = new XmlTextReader(this.FileName);
 						reader.DtdProcessing = DtdProcessing.Prohibit;
 						int depth = 0;
 						string DataTypeName = null;
@@ -167,7 +168,9 @@ namespace Jaldefen.Mve.Elementals
 					catch(Exception e0)
 					{
 						// Every error, including the MveExceptions thrown above, is rewrapped with
-						// only its message kept.
+						// only its message kept; the file is released first.
+						if (reader != null)
+							reader.Close();
 						throw new MveException(this,e0.Message);
 					}
 				}
@@ -184,9 +187,10 @@ namespace Jaldefen.Mve.Elementals
 			// yet.
 			if (paramsChanged || this.reload||this.data==null)
 			{
+				XmlTextReader reader=null;
 				try
 				{
-					XmlTextReader reader=new XmlTextReader(this.FileName);
+					reader=new XmlTextReader(this.FileName);
 					reader.DtdProcessing=DtdProcessing.Prohibit;
 					string DataTypeName="";
 					while(reader.Read())
@@ -215,6 +219,9 @@ namespace Jaldefen.Mve.Elementals
 				}
 				catch(Exception e)
 				{
+					// the file is released on an error too
+					if(reader!=null)
+						reader.Close();
 					throw new MveException(this,e.Message);
 				}
 			}

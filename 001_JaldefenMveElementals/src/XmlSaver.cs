@@ -147,8 +147,10 @@ namespace Jaldefen.Mve.Elementals
 				catch (Exception e)
 				{
 					// The error text is written into the file as an XML comment before being
-					// rethrown, so a partial file records why it stopped.
-					writer.WriteComment("Error ocured while writing XML data file!\r\n Exception message: "+e.Message);
+					// rethrown, so a partial file records why it stopped; a writer left in its
+					// error state takes no comment, and the original error is kept.
+					if(writer.WriteState!=WriteState.Error)
+						writer.WriteComment("Error ocured while writing XML data file!\r\n Exception message: "+e.Message);
 					throw new MveException(this,e.Message);
 				}
 			}
