@@ -196,6 +196,16 @@ namespace Jaldefen.Mve.Tests
 		}
 
 		[Fact]
+		public void VolLoaderClosesItsFiles()
+		{
+			MapModule map = new MapModule();
+			VolLoader loader = Sphere.Loader(map, 1);
+			Run(map);
+			File.AppendAllText(loader.FileName, "");
+			File.AppendAllText(Path.ChangeExtension(loader.FileName, ".vif"), "");
+		}
+
+		[Fact]
 		public void VolLoaderReportsMissingVifWrongExtensionAndShortData()
 		{
 			string dir = Sphere.Dir();
@@ -260,6 +270,25 @@ namespace Jaldefen.Mve.Tests
 			Link(map, source, "Integer", cubes, "InThreshold");
 			Run(map);
 			Assert.Equal(m25.P, Read(Sphere.Out(cubes, "Out")).P);
+		}
+
+		[Fact]
+		public void ExtractionsUseDefaultsForMissingGridTags()
+		{
+			MapModule map = new MapModule();
+			VolLoader loader = Sphere.Loader(map, 1);
+			MarchingCubes cubes = (MarchingCubes)map.AddModule("cubes", typeof(MarchingCubes));
+			MarchingTetrahedra mt = (MarchingTetrahedra)map.AddModule("mt", typeof(MarchingTetrahedra));
+			Link(map, loader, "Out", cubes, "InRegGridND");
+			Link(map, loader, "Out", mt, "InRegGridND");
+			Run(map);
+			RegGridND grid = (RegGridND)Sphere.Out(loader, "Out");
+			foreach (string tag in new[] { "Min", "Max", "Distortion" })
+				grid.UserTags.Remove(tag);
+			cubes.Threshold = mt.Threshold = 50;    // runs them again on the same grid
+			Run(map);
+			Check(Read(Sphere.Out(cubes, "Out")), 1, 127.5);    // min 0, max 255
+			Check(Read(Sphere.Out(mt, "Out")), 1, 127.5, false);
 		}
 
 		[Theory]

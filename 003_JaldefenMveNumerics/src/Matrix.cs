@@ -31,6 +31,10 @@ namespace Jaldefen.Mve.Numerics
 			matrix = new double[h*w];
 		}
     /// <summary>
+    /// Constructor of an empty matrix that ReadData fills.
+    /// </summary>
+		Matrix() : this(0, 0) {}
+    /// <summary>
     /// get/set element indexer.
     /// </summary>
 		public double this[int row, int column] { 
@@ -47,16 +51,13 @@ namespace Jaldefen.Mve.Numerics
 	  /// </summary>
     public void WriteData(XmlTextWriter xmlTextWriter)	{
 		  xmlTextWriter.WriteElementString("Width", width.ToString(Globals.nfi));
-      xmlTextWriter.WriteEndElement();
       xmlTextWriter.WriteElementString("Height", height.ToString(Globals.nfi));
-      xmlTextWriter.WriteEndElement();
 		  for (int i=0;i<height;i++) {
 			  string strMatrix = "";
 			  for (int j=0;j<width;j++) {
 				  strMatrix += matrix[i*width+j].ToString(Globals.nfi) + " ";
 			  }
 			  xmlTextWriter.WriteElementString("Row", strMatrix);
-        xmlTextWriter.WriteEndElement();
 		  }
     }
 
@@ -73,18 +74,17 @@ namespace Jaldefen.Mve.Numerics
 	  /// Must be able to read its state from XmlTextReader
 	  /// </summary>
     public void ReadData(XmlTextReader xmlTextReader) {
+      // the reader stands on the element that holds the matrix
+      xmlTextReader.ReadStartElement();
       string width_str = xmlTextReader.ReadElementString("Width");
       width = int.Parse(width_str, Globals.nfi);
-      xmlTextReader.ReadEndElement();
       string height_str = xmlTextReader.ReadElementString("Height");
       height = int.Parse(height_str, Globals.nfi);
-      xmlTextReader.ReadEndElement();
       if (width < 0 || height < 0 || (width > 0 && height > int.MaxValue / width))
         throw new XmlException("Invalid matrix dimensions.");
       matrix = new double[height*width];
       for (int i = 0; i < height; i++) {
         string readText = xmlTextReader.ReadElementString("Row");
-        xmlTextReader.ReadEndElement();
         string[] readTokens = readText.Split(new char[] { ' ' }, width);
         for (int j = 0; j < width; j++) {
           matrix[i*width+j] = double.Parse(readTokens[j], Globals.nfi);

@@ -93,11 +93,11 @@ namespace Jaldefen.Mve.Numerics {
       return Equals(this, obj);
     }
     /// <summary>
-    /// Returns a hash code. 
+    /// Returns a hash code. It is the same for all scalars, since scalars closer than Epsilon are equal.
     /// </summary>
     /// <returns>Hash code associated to this scalar.</returns>
     public override int GetHashCode() {
-      return Value.GetHashCode();
+      return 0;
     }
 
     /// <summary>

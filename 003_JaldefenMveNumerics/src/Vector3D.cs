@@ -189,11 +189,11 @@ namespace Jaldefen.Mve.Numerics {
       return Equals(this, obj);
     }
     /// <summary>
-    /// Returns a hash code. 
+    /// Returns a hash code. It is the same for all vectors, since vectors closer than Epsilon are equal.
     /// </summary>
     /// <returns>Hash code associated to this vector.</returns>
     public override int GetHashCode() {
-      return X.GetHashCode() ^ Y.GetHashCode() ^ Z.GetHashCode();
+      return 0;
     }
 
     /// <summary>

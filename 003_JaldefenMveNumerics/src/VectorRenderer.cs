@@ -36,16 +36,16 @@ namespace Jaldefen.Mve.Numerics
         public override void Execute()
         {
             this.data = (IVector)GetInput("Input");
-            Thread t = new Thread(new ThreadStart(RunRenderer));
-            t.Start();
+            Thread t = new Thread(new ParameterizedThreadStart(RunRenderer));
+            t.Start(this.data);
         }
 
         /// <summary>
-		/// Shows the rendering panel.
+		/// Shows the rendering panel of the vector given at the thread's start.
 		/// </summary>
-		public void RunRenderer()
+		public void RunRenderer(object vector)
 		{
-            panel = new VectorRendererPanel(data);
+            panel = new VectorRendererPanel((IVector)vector);
             panel.ShowDialog();
 		}
     }

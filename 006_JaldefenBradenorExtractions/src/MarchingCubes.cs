@@ -242,7 +242,7 @@ namespace Jaldefen.Bradenor.Extractions
                 someMissingInput = true;
             }
             if(someMissingInput)
-                throw new Exception("Attributes not set. For extraction used default values.");
+                Console.WriteLine("Attributes not set. For extraction used default values.");
             // threshold extraction  
             if(GetInput("InThreshold") != null)
                 threshold = (int)(MveInt)GetInput("InThreshold");

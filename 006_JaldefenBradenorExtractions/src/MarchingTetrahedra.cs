@@ -198,7 +198,7 @@ namespace Jaldefen.Bradenor.Extractions {
                 wasAllAttrSet = false;
             }
 
-			if(!wasAllAttrSet) throw new System.Exception("Attributes not set. For extraction used default values.");
+			if(!wasAllAttrSet) Console.WriteLine("Attributes not set. For extraction used default values.");
 
 			if(GetInput("InTetrahedra") != null ) {
 				if ((MveInt)GetInput("InTetrahedra") == 5 || (MveInt)GetInput("InTetrahedra") == 6) tetrahedra = (MveInt)GetInput("InTetrahedra");

@@ -109,9 +109,10 @@ namespace Jaldefen.Bradenor.Extractions
                     t1 = Environment.TickCount;
 
                     //the .vif file is thenn opened
-                    StreamReader vifSr = new StreamReader(vifFileName, Encoding.ASCII);
-                    //Creat new Vif object
-                    Vif vif = new Vif(vifSr.ReadToEnd(), vifFileName);
+                    Vif vif;
+                    using (StreamReader vifSr = new StreamReader(vifFileName, Encoding.ASCII))
+                        //Creat new Vif object
+                        vif = new Vif(vifSr.ReadToEnd(), vifFileName);
 
                     //event for progress notification
                     ProgressInfoChangedEventHandler progressInfoChangedEventHandler = new ProgressInfoChangedEventHandler(UpdateProgress);
@@ -120,8 +121,10 @@ namespace Jaldefen.Bradenor.Extractions
                     FileStream volFileStream = new FileStream(volFileName, FileMode.Open, FileAccess.Read, FileShare.None);
                     BinaryReader volReader = new BinaryReader(volFileStream);
 
-                    //Create new Vol object
-                    Vol vol = new Vol(volReader, vif, progressInfoChangedEventHandler);
+                    //Create new Vol object; the .VOL file is closed after it
+                    Vol vol;
+                    using (volReader)
+                        vol = new Vol(volReader, vif, progressInfoChangedEventHandler);
 
                     int[] size = new int[3] { (int)(vif.Resolution.X - 1), (int)(vif.Resolution.Y - 1), (int)(vif.Resolution.Z - 1) };
                     grid3D = new RegGridND(size);
