@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -58,10 +59,9 @@ namespace Jaldefen.Mve.Tests
 			Run(map);
 			Assert.Same(grid, Sphere.Out(tetra, "output"));
 
-			map = new MapModule();
-			Tetra(map, out loader).Neighbors = false;
+			tetra.Neighbors = false;
 			Run(map);
-			Assert.Null(((UnstrGrid)Sphere.Out(map.GetModule("tetra"), "output")).GetCellAttrs("Tetrahedrons", "Neighbors"));
+			Assert.Null(((UnstrGrid)Sphere.Out(tetra, "output")).GetCellAttrs("Tetrahedrons", "Neighbors"));
 		}
 
 		[Fact]
@@ -97,6 +97,13 @@ namespace Jaldefen.Mve.Tests
 			Assert.Same(tetraGrid, Sphere.Out(tetra, "output"));
 			Assert.Equal(loaded, loader.GetOutPort("Out").version);
 
+			foreach (double[] other in new[] { new double[] { 1, 1, 1, -32.5 }, new double[] { 0, 0, -1, 5 } })
+			{
+				plane.Vect = new VectorND(other);    // a far corner; a plane through vertices
+				Run(map);
+				Cut(slicer, tetraGrid, other);
+			}
+
 			plane.Vect = new VectorND(new double[] { 0, 0, 1, -100 });
 			Run(map);
 			Assert.Null(((UnstrGrid)Sphere.Out(slicer, "output")).Points);    // nothing cut: an empty grid
@@ -104,7 +111,8 @@ namespace Jaldefen.Mve.Tests
 
 		/// <summary>
 		/// Checks the slicer's cut: its points lie on the plane, one fan per tetrahedron with vertices
-		/// on both sides, intensities within the volume's range. Returns the points.
+		/// on both sides (a vertex on the plane counts on the positive side), intensities within the
+		/// volume's range. Returns the points.
 		/// </summary>
 		static double[][] Cut(UnstructuredSlicer slicer, UnstrGrid tetraGrid, double[] plane)
 		{
@@ -113,10 +121,33 @@ namespace Jaldefen.Mve.Tests
 			Func<double[], double> side = p => plane[0] * p[0] + plane[1] * p[1] + plane[2] * p[2] + plane[3];
 			Assert.All(points, p => Assert.Equal(0, side(p), 9));
 			int cutTetrahedra = tetraGrid.GetCells("Tetrahedrons").Cast<IDataObject>()
-				.Count(t => Cell(t).Select(v => Math.Sign(side(Sphere.Xyz(tetraGrid.Points[v])))).Distinct().Count() > 1);
+				.Count(t => Cell(t).Select(v => side(Sphere.Xyz(tetraGrid.Points[v])) >= 0).Distinct().Count() > 1);
 			Assert.Equal(cutTetrahedra, cut.GetCells("TriangleFans").Lengths[0]);
 			Assert.All(cut.GetPointAttrs("Intensities").Cast<Scalar>(), s => Assert.InRange(s.Value, 0, Sphere.Value(1, 5, 5, 5)));
 			return points;
+		}
+
+		[Fact]
+		public void UnstructuredSlicerRereadsTheSameGridWhenAnInputNameChanges()
+		{
+			MapModule map = new MapModule();
+			VolLoader loader;
+			VolToTetraFast tetra = Tetra(map, out loader);
+			Run(map);
+			UnstrGrid tetraGrid = (UnstrGrid)Sphere.Out(tetra, "output");
+			tetraGrid.AddPointAttrs("Doubled", UniformDataArray.FromArrayList(typeof(Scalar),
+				new ArrayList(tetraGrid.GetPointAttrs("Values").Cast<Scalar>().Select(s => new Scalar(2 * s.Value)).ToArray())));
+			UnstructuredSlicer slicer = (UnstructuredSlicer)map.AddModule("slicer", typeof(UnstructuredSlicer));
+			VectorSource plane = (VectorSource)map.AddModule("plane", typeof(VectorSource));
+			plane.Vect = new VectorND(new double[] { 0, 0, 1, -5.25 });
+			Link(map, tetra, "output", slicer, "input");
+			Link(map, plane, "output", slicer, "inputVector");
+			Func<double[]> intensities = () => ((UnstrGrid)Sphere.Out(slicer, "output")).GetPointAttrs("Intensities").Cast<Scalar>().Select(s => s.Value).ToArray();
+			Run(map);
+			double[] values = intensities();
+			slicer.ValuesName = "Doubled";
+			Run(map);
+			Assert.Equal(values.Select(v => 2 * v), intensities());
 		}
 
 		[Fact]

@@ -93,6 +93,7 @@ namespace Jaldefen.Bradenor.TetrahedraSlices
 			{
 				scalars[i] = VectorOperations.dotProductMod((Point3D)scene.vertices[indexes[i]],(PointND)plane);
 				sign[i]=(Math.Sign(scalars[i]));
+				if (sign[i]==0) sign[i]=1;
 				minimalDistance= Math.Min(VectorOperations.distance(scalars[i],(PointND)plane),minimalDistance);
 			}
 			for (int i=0;i<3;i++)
@@ -118,10 +119,12 @@ namespace Jaldefen.Bradenor.TetrahedraSlices
 			int candidate=0;
 			double distance=double.MaxValue;
 			double candidateDistance=0;
+			ArrayList walk=new ArrayList();	// the tetrahedra walked from, to step back from a dead end
 
 			while (scene.candidates.Count==0)
 			{
 				vertexNeighbor=(VertexNeighbor)scene.neighbors[tetrahedronIndex];
+				distance=double.MaxValue;
 				foreach (int neighbour in vertexNeighbor.Neighbours)
 				{
 					 if (neighbour != -1)
@@ -141,11 +144,19 @@ namespace Jaldefen.Bradenor.TetrahedraSlices
 						}
 					 }			
 				 }
-				 tetrahedronIndex=candidate;
-				if (((TetrahedronInfo)scene.tetrahedronInfos[tetrahedronIndex]).visited)
+				if (((TetrahedronInfo)scene.tetrahedronInfos[candidate]).visited)
 				{
-					return -1;
+					// dead end: every neighbour is visited or missing, so step back along the walk
+					if (walk.Count==0)
+					{
+						return -1;
+					}
+					tetrahedronIndex=(int)walk[walk.Count-1];
+					walk.RemoveAt(walk.Count-1);
+					continue;
 				}
+				walk.Add(tetrahedronIndex);
+				 tetrahedronIndex=candidate;
 				((TetrahedronInfo)scene.tetrahedronInfos[tetrahedronIndex]).visited=true;
 			}
 			return tetrahedronIndex;

@@ -206,6 +206,11 @@ namespace Jaldefen.Bradenor.TetrahedraSlices
 				if (!isPlaneTheSame(this.plane, (VectorND)GetInput("inputVector")) || this.parameterChanged==true )
 				{
 					this.plane=(VectorND)GetInput("inputVector");
+					if (this.parameterChanged)	// the input attribute names may have changed
+					{
+						this.scene= new Scene(this.inputGrid,this.tetrahedronsName, this.neighborsName , this.valuesName );
+						determineMarginalIntensities();
+					}
 					scene.furtherInitialization();
 					computation();
 					SetOutput("output", this.outputGrid, false);

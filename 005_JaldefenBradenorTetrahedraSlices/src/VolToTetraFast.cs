@@ -54,14 +54,14 @@ namespace Jaldefen.Bradenor.TetrahedraSlices
         /// </summary> 
         public override void Execute()
         {
-            if (!IsAllDataSame())
+            if (!IsAllDataSame() || !IsAllUserSettingsSame())
             {
                 regGridND = (RegGridND)GetInput("input");
                 values = regGridND.GetPointAttrs(pointAttributesName);
                 sizes = values.Lengths;
                 Tetrahedralization();
             }
-            SetOutput("output", unstrGrid, IsAllDataSame());
+            SetOutput("output", unstrGrid, IsAllDataSame() && IsAllUserSettingsSame());
         }
 
         #region Internal methods
