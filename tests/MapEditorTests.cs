@@ -51,6 +51,36 @@ namespace Jaldefen.Mve.Tests
 			return map;
 		}
 
+		static int answered;
+
+		/// <summary>Gives each message box the answer and counts it in answered: a box runs its own
+		/// loop on this thread, the timer answers from there.</summary>
+		static System.Windows.Forms.Timer Answer(DialogResult answer)
+		{
+			answered = 0;
+			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
+			timer.Tick += delegate
+			{
+				foreach (Form form in Application.OpenForms)
+					if (form.GetType().Name == "MessageBoxForm" && form.DialogResult != answer)
+					{
+						form.DialogResult = answer;
+						answered++;
+						return;
+					}
+			};
+			timer.Start();
+			return timer;
+		}
+
+		static int Count(TreeNodeCollection nodes, string text)
+		{
+			int count = 0;
+			foreach (TreeNode node in nodes)
+				count += (node.Text == text ? 1 : 0) + Count(node.Nodes, text);
+			return count;
+		}
+
 		[Fact]
 		public void ExampleMapRunsAsShipped()
 		{
@@ -188,6 +218,107 @@ namespace Jaldefen.Mve.Tests
 				Assert.Equal(4, map.MapModule.NRuns);
 				Assert.Equal(2, map.Controls.Count);
 				Assert.Equal(new string[] { file }, editor.MEConfig.HistoryOpenedMaps);
+			}
+		}
+
+		[Fact]
+		public void SelectAllMovesEachModuleOnce()
+		{
+			using (Editor editor = NewEditor())
+			{
+				GModule source, printer;
+				GMap map = SourceAndPrinter(editor, out source, out printer);
+				Point at = source.Location;
+				map.SelectedGroup.SelectModule(source);
+				map.SelectedGroup.SelectAll();
+				map.SelectedGroup.Move(new Size(10, 0));
+				Assert.Equal(at + new Size(10, 0), source.Location);
+			}
+		}
+
+		[Fact]
+		public void PastedGroupKeepsItsInnerGroupAndLinks()
+		{
+			using (Editor editor = NewEditor())
+			using (Answer(DialogResult.OK))                          // an error box would wait forever
+			{
+				GModule source, printer, feed, sink;
+				GMap map = SourceAndPrinter(editor, out source, out printer);
+				feed = map.AddModule("feed", typeof(IntegerSource));
+				sink = map.AddModule("sink", typeof(ConsolePrinter));
+				Connect(map, feed, sink);
+				MapModule model = map.MapModule;
+				model.CreateGroup("inner", new string[] { "printer", "sink" });
+				model.CreateGroup("outer", new string[] { "inner", "source" });
+				map.ReconstructMap();                                // outer and feed are shown, linked
+				map.SelectedGroup.SelectAll();
+				map.SelectedGroup.Paste(map.SelectedGroup.Copy());
+				Assert.True(((ModuleGroup)model.GetModule("outer1")).Modules.Contains(model.GetModule("inner1")));
+				Assert.Same(model.GetModule("source1").GetOutPort("Integer"), model.GetModule("printer1").GetInPort("input").Link);
+				Assert.Same(model.GetModule("feed1").GetOutPort("Integer"), model.GetModule("sink1").GetInPort("input").Link);
+				Assert.Equal(2, map.GConnections.Count);
+			}
+		}
+
+		[Fact]
+		public void ClosingARunningMapUnsavedStopsIt()
+		{
+			using (Editor editor = NewEditor())
+			{
+				GModule source, printer;
+				GMap map = SourceAndPrinter(editor, out source, out printer);
+				map.MapModule.NRuns = int.MaxValue;
+				map.Start(false, false);
+				using (Answer(DialogResult.No))
+				{
+					map.Close();
+					for (int i = 0; i < 300 && map.MapState == GUIState.MapRunning; i++)
+						Thread.Sleep(10);
+					Application.DoEvents();                          // shows an error the run posted
+				}
+				Assert.Equal(GUIState.MapIdle, map.MapState);
+				Assert.Equal(1, answered);                           // the save prompt alone
+			}
+		}
+
+		[Fact]
+		public void ModuleViewListsEachPortTypeAndSkipsABrokenLibrary()
+		{
+			// B.dll derives from class A of A.dll, but the A.dll of its folder has no class A
+			string lib = Path.Combine(Path.GetTempPath(), "mve-broken-lib"), a = Path.Combine(lib + "-old", "A.dll");
+			Directory.CreateDirectory(lib);
+			Directory.CreateDirectory(lib + "-old");
+			Microsoft.CSharp.CSharpCodeProvider compiler = new Microsoft.CSharp.CSharpCodeProvider();
+			compiler.CompileAssemblyFromSource(new System.CodeDom.Compiler.CompilerParameters(new string[0], a), "public class A {}");
+			compiler.CompileAssemblyFromSource(new System.CodeDom.Compiler.CompilerParameters(new string[] { a }, Path.Combine(lib, "B.dll")), "public class B : A {}");
+			compiler.CompileAssemblyFromSource(new System.CodeDom.Compiler.CompilerParameters(new string[0], Path.Combine(lib, "A.dll")), "public class C {}");
+			ConfigTests.NewConfigFile();
+			string[] saved = Globals.LibPaths;
+			try
+			{
+				new MEConfig().LibPaths = new string[] { AppDomain.CurrentDomain.BaseDirectory, lib };
+				using (Editor editor = new Editor(new string[0]))
+				{
+					TreeView inputs = (TreeView)editor.ModuleView.Controls.Find("treeViewInport", true)[0];
+					Assert.Equal(2, Count(inputs.Nodes, "GenericJunction"));    // under IDataObject and Integer
+				}
+			}
+			finally
+			{
+				Globals.LibPaths = saved;
+			}
+		}
+
+		[Fact]
+		public void MemoryViewKeepsAtLeastOneSample()
+		{
+			using (MemoryView view = new MemoryView())
+			{
+				view.Show();
+				NumericUpDown count = (NumericUpDown)view.Controls["nmSampleCount"];
+				count.Value = 1;
+				count.DownButton();
+				Assert.Equal(1, count.Value);
 			}
 		}
 	}

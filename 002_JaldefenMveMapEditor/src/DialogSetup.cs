@@ -2,8 +2,8 @@
  * A dialog that hosts the setup control a module returns and places it in a group box. A guified
  * or group setup fills a resizable window whose size is restored from the module. Any other setup
  * keeps its own size and fixes the window around it. On closing, the dialog stores the window
- * position (and, for guified setups, its size) on the module, then lets the setup accept or veto
- * OK and Storno.
+ * position (and, for guified or group setups, its size) on the module, then lets the setup
+ * accept or veto OK and Storno.
  */
 namespace Jaldefen.Mve.MapEditor
 {
@@ -157,10 +157,11 @@ namespace Jaldefen.Mve.MapEditor
     protected override void OnClosing(CancelEventArgs evn) {
 
       if (moduleSetup != null) {
-        if (moduleSetup.GetType() == typeof(Jaldefen.Mve.Core.GuifiedModuleSetup)) {
-          // Only an exact GuifiedModuleSetup stores its size, but the position is stored for every
-          // setup. Both are saved before OK or Storno is handled, even if the close is then
-          // cancelled.
+        if (moduleSetup.GetType() == typeof(Jaldefen.Mve.Core.GuifiedModuleSetup)  ||
+            moduleSetup.GetType() == typeof(Jaldefen.Mve.Core.ModuleGroupSetup)     ) {
+          // Only the setups whose size the constructor restores store it, but the position is
+          // stored for every setup. Both are saved before OK or Storno is handled, even if the
+          // close is then cancelled.
           gModule.Module.GuifiedSetupSize = Size;
         }
         gModule.Module.SetupPosition = Location;

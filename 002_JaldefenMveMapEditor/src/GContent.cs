@@ -82,7 +82,9 @@ namespace Jaldefen.Mve.MapEditor
 			this.gModule = gModule;
 
 			name.Text = gModule.Module.Name;
+			Font designFont = name.Font;
 			name.Font = OptimalSizeText(name.Text, name.Font, name.ClientSize, MIN_EM_SIZE, MAX_EM_SIZE);
+			designFont.Dispose();
 
 			setup.Enabled = itemSetup.Enabled = gModule.Module.InvokeSetup() != null ;
 			itemGroupSetup.Visible = false;
@@ -466,7 +468,9 @@ namespace Jaldefen.Mve.MapEditor
 
 				// Replace Name
 				name.Text = edit.Text;
+				Font oldFont = name.Font;
 				name.Font = OptimalSizeText(name.Text, name.Font, name.ClientSize, MIN_EM_SIZE, MAX_EM_SIZE);
+				oldFont.Dispose();
 
 				edit.Visible = false;
 				name.Visible = true;
@@ -489,11 +493,12 @@ namespace Jaldefen.Mve.MapEditor
 		{
 			Graphics	graphics = gModule.GMap.MapEditor.CreateGraphics();
 			double		emSize = maxEmSize;
-			Font		localFont;
+			Font		localFont = null;
 			SizeF		zeroSize;
 
 			do
 			{
+				if ( localFont != null ) localFont.Dispose();
 				localFont = new Font(font.FontFamily, (float)emSize, font.Style, font.Unit, font.GdiCharSet, font.GdiVerticalFont);
 				zeroSize = rectangle - graphics.MeasureString(text, localFont);
 				emSize -= 0.25;
@@ -516,9 +521,10 @@ namespace Jaldefen.Mve.MapEditor
 				}
 				else
 				{
-					setup.Location = PointToScreen(Location);
+					setup.Location = Parent.PointToScreen(Location);
 				}
 				setup.ShowDialog(this);
+				setup.Dispose();
 			}
 			catch(Exception evnx)
 			{
@@ -576,8 +582,9 @@ namespace Jaldefen.Mve.MapEditor
 			try
 			{
 				DialogInfo aboutdlg = new DialogInfo(gModule.Module.GetType(), gModule.Module.Name);
-				aboutdlg.Location = PointToScreen(Location);
+				aboutdlg.Location = Parent.PointToScreen(Location);
 				aboutdlg.ShowDialog(this);
+				aboutdlg.Dispose();
 			}
 			catch(Exception evnx)
 			{

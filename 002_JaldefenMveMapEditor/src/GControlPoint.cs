@@ -61,6 +61,7 @@ namespace Jaldefen.Mve.MapEditor
             for (int i = 0; i < gConnections.Count; i++)
             {
                 GConnection connection = gConnections[i] as GConnection;
+                if (connection == gConnection) continue;                //jen jiné spojnice
                 for (int j = 0; j < connection.Count; j++)
                 {
                     Point p = connection[j].Point;

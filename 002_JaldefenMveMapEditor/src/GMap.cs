@@ -248,10 +248,15 @@ namespace Jaldefen.Mve.MapEditor
 					_module = ((GModule)gModule).Module;
 					if(_module.isGroup)
 					{
-						foreach(Module item in ((ModuleGroup)_module).Modules)
+						// the modules of inner groups are searched too
+						ArrayList items = new ArrayList(((ModuleGroup)_module).Modules);
+						for(int i = 0; i < items.Count; i++)
 						{
+							Module item = (Module)items[i];
 							if(item == module) 
 								return (gModule as GModule);
+							if(item.isGroup)
+								items.AddRange(((ModuleGroup)item).Modules);
 						}
 					}
 					else if(_module == module) 
@@ -618,6 +623,7 @@ namespace Jaldefen.Mve.MapEditor
 						mapEditor.CancelClose = true;
 						break;
 					default:
+						Stop(mapEditor.StopTimeoutMS);
 						break;
 				}
 			}

@@ -1,10 +1,11 @@
 /*
  * Tracks this process's working set and CPU use in a tool window. A background thread wakes every
  * rate milliseconds, writes the working set in kB into the ring buffer memUsage at index current,
- * and pushes the CPU percentage into lbCPU through Invoke. Each pass calls Invalidate, and the
+ * and pushes the CPU percentage into lbCPU through BeginInvoke, which also calls Invalidate; the
  * Paint handler draws the buffer as a line graph, oldest sample on the left. The two numeric boxes
  * change the sleep interval and resize the buffer, and the buffer is reordered so that history is
- * kept. memUsage, current and rate are shared between the UI thread and the sampler thread.
+ * kept. memUsage, current and rate are shared between the UI thread and the sampler thread;
+ * memUsage and current change only under sync, and disposing the window ends the sampler.
  */
 using System;
 using System.ComponentModel;
@@ -40,6 +41,11 @@ namespace Jaldefen.Mve.MapEditor
 		private int rate = 500;
 		private System.Diagnostics.Process currentProcess;
 		private Font font;
+		private object sync = new object();
+		/// <summary>
+		/// Set under sync at dispose; the sampler then ends before its next sample.
+		/// </summary>
+		private bool closed;
 
 		public MemoryView()
 		{
@@ -54,10 +60,15 @@ namespace Jaldefen.Mve.MapEditor
 		{
 			if( disposing )
 			{
+				lock (sync)
+					closed = true;
 				if (components != null) 
 				{
 					components.Dispose();
 				}
+				if (font != null) font.Dispose();
+				if (currentProcess != null) currentProcess.Dispose();
+				performanceCounter1.Dispose();
 			}
 			base.Dispose( disposing );
 		}
@@ -78,6 +89,7 @@ namespace Jaldefen.Mve.MapEditor
 			// nmSampleCount
 			// 
 			this.nmSampleCount.Location = new System.Drawing.Point(8, 17);
+			this.nmSampleCount.Minimum = new System.Decimal(new int[] {1, 0, 0, 0});
 			this.nmSampleCount.Maximum = new System.Decimal(new int[] {
 																		  10000,
 																		  0,
@@ -250,19 +262,27 @@ namespace Jaldefen.Mve.MapEditor
 			// Points the counter at this process by its process name.
 			performanceCounter1.InstanceName = currentProcess.ProcessName;
 			
+			IAsyncResult shown = null;
 			while (true)
 			{
-				current++;
-				if (current == memUsage.Length)
-					current = 0;
+				lock (sync)
+				{
+					if (closed)
+						return;
+					current++;
+					if (current == memUsage.Length)
+						current = 0;
 			
-				stringDelegate stD = new stringDelegate((string text) => {lbCPU.Text = text;});
-				currentProcess.Refresh();
-				memUsage[current] = currentProcess.WorkingSet64/1024;
-				// The thread is not the UI thread, so the label is set through Invoke; Created
-				// skips UI calls before the handle exists.
-				if (Created) lbCPU.Invoke(stD, new object[]{"CPU utilization: " + performanceCounter1.NextValue()+"%" });
-				if (Created)  Invalidate();
+					stringDelegate stD = new stringDelegate((string text) => {lbCPU.Text = text; Invalidate();});
+					currentProcess.Refresh();
+					memUsage[current] = currentProcess.WorkingSet64/1024;
+					// The thread is not the UI thread, so the label is set and the graph invalidated
+					// through BeginInvoke, which does not wait for the UI thread while sync is held;
+					// Created skips UI calls before the handle exists.
+					if (Created) shown = lbCPU.BeginInvoke(stD, new object[]{"CPU utilization: " + performanceCounter1.NextValue()+"%" });
+				}
+				// waits for the UI thread to show the sample, as Invoke did, once sync is free
+				if (shown != null) shown.AsyncWaitHandle.WaitOne();
 				Thread.Sleep(rate);
 			}
 		}
@@ -291,7 +311,7 @@ namespace Jaldefen.Mve.MapEditor
 
 		/// <summary>
 		/// Unrolls the ring into a new array, ordered oldest first. When shrinking to N it keeps
-		/// the newest N: with 100 slots, current=10 and N=50, entries 60..99 and 0..10 fill
+		/// the newest N: with 100 slots, current=10 and N=50, entries 61..99 and 0..10 fill
 		/// positions 0..49, and current becomes 49. When growing it copies all old samples to the
 		/// front and sets current to the last one, so the next write lands in the first zero slot.
 		/// The zero slots then plot as the oldest points.
@@ -304,7 +324,7 @@ namespace Jaldefen.Mve.MapEditor
 			{
 				for(int i=0; i<newData.Length; i++)
 				{
-					newData[i] = memUsage[(newCur-newData.Length+i+memUsage.Length)%memUsage.Length];
+					newData[i] = memUsage[(newCur-newData.Length+1+i+memUsage.Length)%memUsage.Length];
 				}
 				newCur = newData.Length-1;
 			}
@@ -325,14 +345,16 @@ namespace Jaldefen.Mve.MapEditor
 		{
 			// The length check stops repeated ValueChanged and Leave events from reordering the
 			// buffer when nothing changed.
-			if ((int)nmSampleCount.Value != memUsage.Length)
-				updateSampleCount();
+			lock (sync)
+				if ((int)nmSampleCount.Value != memUsage.Length)
+					updateSampleCount();
 		}
 
 		private void numericUpDown1_Leave(object sender, System.EventArgs e)
 		{
-			if ((int)nmSampleCount.Value != memUsage.Length)
-				updateSampleCount();
+			lock (sync)
+				if ((int)nmSampleCount.Value != memUsage.Length)
+					updateSampleCount();
 		}
 
 		private void numericUpDown2_Leave(object sender, System.EventArgs e)

@@ -14,6 +14,7 @@ namespace Jaldefen.Mve.MapEditor
 		private System.Windows.Forms.TextBox date;
 		private System.Windows.Forms.TextBox type;
 		private System.Windows.Forms.RichTextBox description;
+		private ToolTip toolTip = new ToolTip();
 
 		internal ModuleInfo()
 		{
@@ -99,12 +100,18 @@ namespace Jaldefen.Mve.MapEditor
 
 		}	
 
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing)
+				toolTip.Dispose();
+			base.Dispose(disposing);
+		}
+
 		internal void UpdateInfo(Type type, string name)
 		{
-			ToolTip toolTip = new ToolTip();
-
 			if (type == null)
 			{
+				toolTip.RemoveAll();
 				icon.Image = null;
 				this.type.Text = "Type: ";
 				this.name.Text = "Name:";

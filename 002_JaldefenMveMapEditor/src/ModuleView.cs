@@ -343,13 +343,16 @@ namespace Jaldefen.Mve.MapEditor
             Type type;
             Icon icon;
             int imageIndex = 1;
+            ImageList oldImages = treeView.ImageList;
             treeView.ImageList = new ImageList();
+            if (oldImages != null) oldImages.Dispose();
             treeView.Nodes.Clear();
             labelState.Text = "updating...";
             labelState.Update();
             if ((icon = new Icon(GetType(),"default_library.ico")) != null)
             {
                 treeView.ImageList.Images.Add(icon);
+                icon.Dispose();
             }
             foreach (KeyValuePair<string, Type> info in modulesInfo)
             {
@@ -445,7 +448,7 @@ namespace Jaldefen.Mve.MapEditor
 										foreach (Port port in tmpport)
 										{
 											string info = GetTypeHierarchy(port.PortType);
-											modulesInfoInport.Add(info + "|" + type.FullName, type);
+											modulesInfoInport[info + "|" + type.FullName] = type;
 										}
 									}
 									tmpport = instance.OutPorts;
@@ -456,7 +459,7 @@ namespace Jaldefen.Mve.MapEditor
 										foreach (Port port in tmpport)
 										{
 											string info = GetTypeHierarchy(port.PortType);
-											modulesInfoOutport.Add(info + "|" + type.FullName, type);
+											modulesInfoOutport[info + "|" + type.FullName] = type;
 										}
 									}
 
@@ -470,6 +473,8 @@ namespace Jaldefen.Mve.MapEditor
 			}
 			catch (BadImageFormatException) { }
 			catch (IOException) { }
+			catch (ReflectionTypeLoadException) { }
+			catch (TypeLoadException) { }
 		}
 		private string GetTypeHierarchy(Type type)
 		{
@@ -554,9 +559,9 @@ namespace Jaldefen.Mve.MapEditor
 				if (mapEditor.ActiveMdiChild is GMap)
 				{
 					GMap mdiActiveChild = mapEditor.ActiveMdiChild as GMap;
-					name.Text = mdiActiveChild.MapModule.FindNonDupliciteName(evn.Node.Text, false);
+					name.Text = mdiActiveChild.MapModule.FindNonDupliciteName(selectedType.Name, false);
 				}
-				else name.Text = evn.Node.Text + "1";
+				else name.Text = selectedType.Name + "1";
 				buttonInfo.Enabled = buttonAdd.Enabled = true;
 			}
 			else

@@ -83,6 +83,11 @@ namespace Jaldefen.Mve.MapEditor
         //Funkce umístí všechny prvky na plátně do skupiny vybraných prvků
         internal void SelectAll()
         {
+            //vyprázdní seznamy, aby žádný prvek nebyl vybrán dvakrát
+            gModules.Clear();
+            gConnections.Clear();
+            gControlPoints.Clear();
+
             //projde všechny moduly
             foreach (GModule module in gMap.Controls)
                 gModules.Add(module);
@@ -421,15 +426,18 @@ namespace Jaldefen.Mve.MapEditor
                     GroupCopy childGroupCopy = CopyModuleGroup(module as ModuleGroup, mapCopy);
                     childGroupCopy.visible = false;
                     mapCopy.groups.Add(childGroupCopy);
-                    continue;
                 }
 
                 try
                 {
-                    ModuleCopy moduleCopy;
-                    moduleCopy.module = module.DeepCopy();
-                    moduleCopy.visible = false;
-                    mapCopy.modules.Add(moduleCopy);
+                    //moduly vnořené skupiny kopíruje rekurze, zde jen její spoje uvnitř této skupiny
+                    if (!module.isGroup)
+                    {
+                        ModuleCopy moduleCopy;
+                        moduleCopy.module = module.DeepCopy();
+                        moduleCopy.visible = false;
+                        mapCopy.modules.Add(moduleCopy);
+                    }
 
                     foreach (InPort inPort in module.InPorts)
                     {
@@ -657,6 +665,7 @@ namespace Jaldefen.Mve.MapEditor
 
                     string name = gMap.MapModule.FindNonDupliciteName(groupCopy.groupID, true);
                     ModuleGroup module = gMap.MapModule.CreateGroup(name, moduleList);
+                    hashtable[groupCopy.groupID] = name;
                     module.Position = groupCopy.position + (Size)offset;
                     module.Orientation = groupCopy.orientation;
 
