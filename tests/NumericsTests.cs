@@ -120,23 +120,11 @@ namespace Jaldefen.Mve.Tests
 		[Fact]
 		public void MatrixSavedByXmlSaverLoadsBackWithXmlLoader()
 		{
-			string file = Path.GetTempFileName();
 			Matrix matrix = new Matrix(3, 2);
 			for (int i = 0; i < 6; i++)
 				matrix.Array[i] = i - 2.5;
-			MapModule map = new MapModule();
-			Feed feed = (Feed)map.AddModule("feed", typeof(Feed));
-			feed.Data = matrix;
-			XmlSaver saver = (XmlSaver)map.AddModule("saver", typeof(XmlSaver));
-			saver.FileName = file;
-			Link(map, feed, "out", saver, "Input");
-			Run(map);
-			MapModule back = new MapModule();
-			XmlLoader loader = (XmlLoader)back.AddModule("loader", typeof(XmlLoader));
-			loader.FileName = file;
-			Run(back);
-			File.Delete(file);
-			Matrix read = (Matrix)Output(loader, "Output");
+			string printed;
+			Matrix read = (Matrix)VisualizationTests.SaveAndLoad(matrix, out printed);
 			Assert.Equal(new[] { 3, 2 }, new[] { read.Width, read.Height });
 			Assert.Equal(matrix.Array, read.Array);
 		}

@@ -29,7 +29,7 @@ namespace Jaldefen.Mve.Tests
 		/// Saves the data in one map run (Feed, XmlSaver, DataChecker) and loads it in another
 		/// (XmlLoader, DataChecker); gives the loaded data and what the runs printed.
 		/// </summary>
-		static Core.IDataObject SaveAndLoad(Core.IDataObject data, out string printed)
+		internal static Core.IDataObject SaveAndLoad(Core.IDataObject data, out string printed)
 		{
 			string file = Path.GetTempFileName();
 			TextWriter old = Console.Out;
