@@ -22,10 +22,10 @@ namespace Jaldefen.Bradenor.TetrahedraSlices
 
 		public Scene(UnstrGrid inputGrid, string tetrahedronsName, string neighborsName, string valuesName)
 		{
-			this.vertices=(UniformDataArray)inputGrid.Points;
-			this.intensities=(UniformDataArray)inputGrid.GetPointAttrs(valuesName);
-			this.tetrahedrons=(UniformDataArray)inputGrid.GetCells(tetrahedronsName);
-			this.neighbors=(UniformDataArray)inputGrid.GetCellAttrs(tetrahedronsName, neighborsName);
+			this.vertices=inputGrid.Points;
+			this.intensities=inputGrid.GetPointAttrs(valuesName);
+			this.tetrahedrons=inputGrid.GetCells(tetrahedronsName);
+			this.neighbors=inputGrid.GetCellAttrs(tetrahedronsName, neighborsName);
 
 			this.intersectionCells=new ArrayList();
 			this.intensitiesCells=new ArrayList();

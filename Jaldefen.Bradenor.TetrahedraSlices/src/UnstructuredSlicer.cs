@@ -191,7 +191,7 @@ namespace Jaldefen.Bradenor.TetrahedraSlices
 			{
 				this.parameterChanged=false;
 
-				this.inputGrid = (UnstrGrid)((DataObject)(UnstrGrid)GetInput("input")).DeepCopy();
+				this.inputGrid = (UnstrGrid)((UnstrGrid)GetInput("input")).DeepCopy();
 				this.plane=(VectorND)GetInput("inputVector");
 				this.output=new Output();
 				this.scene= new Scene(this.inputGrid,this.tetrahedronsName, this.neighborsName , this.valuesName );
