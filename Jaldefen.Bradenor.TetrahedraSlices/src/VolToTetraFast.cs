@@ -133,22 +133,22 @@ namespace Jaldefen.Bradenor.TetrahedraSlices
         */
         public void cubeVertices(int i, int j, int k, int maxi, int maxj, int maxk)
         {
-            int _i = maxj * maxk;
+            int _layer = maxj * maxk;
             int _j = j * maxk;
-            int _k = i * _i;
+            int _i = i * _layer;
             int _jplus1 = _j + maxk;
-            int _kplus1 = _k + _i;
-            int _kplus = k + 1;
+            int _iplus1 = _i + _layer;
+            int _kplus1 = k + 1;
 
-            vertices[0] = (MveInt)(k + _j + _k);
-            vertices[1] = (MveInt)(k + _jplus1 + _k);
-            vertices[2] = (MveInt)(k + _jplus1 + _kplus1);
-            vertices[3] = (MveInt)(k + _j + _kplus1);
+            vertices[0] = (MveInt)(k + _j + _i);
+            vertices[1] = (MveInt)(k + _jplus1 + _i);
+            vertices[2] = (MveInt)(k + _jplus1 + _iplus1);
+            vertices[3] = (MveInt)(k + _j + _iplus1);
 
-            vertices[4] = (MveInt)(_kplus + _j + _k);
-            vertices[5] = (MveInt)(_kplus + _jplus1 + _k);
-            vertices[6] = (MveInt)(_kplus + _jplus1 + _kplus1);
-            vertices[7] = (MveInt)(_kplus + _j + _kplus1);
+            vertices[4] = (MveInt)(_kplus1 + _j + _i);
+            vertices[5] = (MveInt)(_kplus1 + _jplus1 + _i);
+            vertices[6] = (MveInt)(_kplus1 + _jplus1 + _iplus1);
+            vertices[7] = (MveInt)(_kplus1 + _j + _iplus1);
         }
         /*
           Divide one cube into 6 tetrahedrons(cyclic ordering)
