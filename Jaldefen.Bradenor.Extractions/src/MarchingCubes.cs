@@ -514,7 +514,7 @@ namespace Jaldefen.Bradenor.Extractions
             for (int i = 0; i < pts.Count; i++)
             {
                 // Set point
-                points[new int[] { i }] = (IDataObject)new Point3D(pts[i].coords.X, pts[i].coords.Y, pts[i].coords.Z);
+                points[new int[] { i }] = new Point3D(pts[i].coords.X, pts[i].coords.Y, pts[i].coords.Z);
             }
             mesh.Points = points;
             points = null;
@@ -523,7 +523,7 @@ namespace Jaldefen.Bradenor.Extractions
 
             normals = new UniformDataArray(typeof(Normal3D), pts.Count);
             for (int i = 0; i < pts.Count; i++) //create normals            
-                normals[new int[] { i }] = (IDataObject)new Normal3D(pts[i].normal.X, pts[i].normal.Y, pts[i].normal.Z);
+                normals[new int[] { i }] = new Normal3D(pts[i].normal.X, pts[i].normal.Y, pts[i].normal.Z);
 
             mesh.AddPointAttrs(normalAttributeName, normals);
             normals = null;
