@@ -23,9 +23,9 @@ namespace Jaldefen.Mve.Elementals
 		/// </summary>
 		private int control;
 
-		private InPort p0; // input port 0
-		private InPort p1; // input port 1
-		private OutPort o; // output port 
+		private InPort input0;
+		private InPort input1;
+		private OutPort output;
 		public int Control
 		{
 			get
@@ -47,8 +47,8 @@ namespace Jaldefen.Mve.Elementals
 			AddInPort("Input 0",typeof(Core.IDataObject),true,false);
 			AddInPort("Input 1",typeof(Core.IDataObject),true,false);
 			AddInPort("Control",typeof(Integer),false,true);
-			p0=GetInPort("Input 0");
-			p1=GetInPort("Input 1");
+			input0=GetInPort("Input 0");
+			input1=GetInPort("Input 1");
 			PortConnecting+=new Module.PortConnectingEventHandler(GenericJunction_PortConnecting);
 			PortDisconnecting+=new PortDisconnectingEventHandler(GenericJunction_PortDisconnecting);
 		}
@@ -60,25 +60,25 @@ namespace Jaldefen.Mve.Elementals
 		private void GenericJunction_PortDisconnecting(object source, InPort portTo, out bool allowed)
 		{
 			allowed=true;
-			if(portTo==p0)
+			if(portTo==input0)
 			{
-				if(p1.Link==null)
+				if(input1.Link==null)
 				{
 					RemoveOutPort("Output");
-					o=null;
-					p1.PortType=typeof(Core.IDataObject);
-					p0.PortType=typeof(Core.IDataObject);
+					output=null;
+					input1.PortType=typeof(Core.IDataObject);
+					input0.PortType=typeof(Core.IDataObject);
 				}
 			}
 			
-			if(portTo==p1)
+			if(portTo==input1)
 			{
-				if(p0.Link==null)
+				if(input0.Link==null)
 				{
 					RemoveOutPort("Output");
-					o=null;
-					p1.PortType=typeof(Core.IDataObject);
-					p0.PortType=typeof(Core.IDataObject);
+					output=null;
+					input1.PortType=typeof(Core.IDataObject);
+					input0.PortType=typeof(Core.IDataObject);
 				}
 			}						
 		}
@@ -92,16 +92,16 @@ namespace Jaldefen.Mve.Elementals
 		{
 			allowed=true;
 			// The Control port leaves Output and the data inputs as they are.
-			if(portTo!=p0 && portTo!=p1)
+			if(portTo!=input0 && portTo!=input1)
 				return;
 			// Output is created on the first connection after both inputs were free.
-			if(o==null)
+			if(output==null)
 			{
 				AddOutPort("Output",portFrom.PortType);
-				o=GetOutPort("Output");
+				output=GetOutPort("Output");
 			}
-			p0.PortType=portFrom.PortType;
-			p1.PortType=portFrom.PortType;
+			input0.PortType=portFrom.PortType;
+			input1.PortType=portFrom.PortType;
 		}
 
 
