@@ -165,13 +165,13 @@ namespace Jaldefen.Mve.Elementals
 							AddOutPort("Output", DataObjectType);
 						}
 					}
-					catch(Exception e0)
+					catch(Exception e)
 					{
 						// Every error, including the MveExceptions thrown above, is rewrapped with
 						// only its message kept; the file is released first.
 						if (reader != null)
 							reader.Close();
-						throw new MveException(this,e0.Message);
+						throw new MveException(this,e.Message);
 					}
 				}
 			}
