@@ -30,11 +30,9 @@ namespace Jaldefen.Mve.Elementals
 		/// </summary>
 		public override void Execute() 
 		{
-			Core.IDataObject inputData = GetInput("Input");
-			
 			// true gives the consistent message and false the inconsistent one; exactly one line
 			// is printed per run.
-			if (inputData.CheckConsistence())
+			if (GetInput("Input").CheckConsistence())
 			{
 				System.Console.WriteLine(Name+ ": Data are consistent. Possible warnigs are written above.");
 			}

@@ -110,8 +110,7 @@ namespace Jaldefen.Mve.Elementals
 			// first run, before any file exists.
 			if (IsAllDataSame()&&dataSaved)
 			{
-				Core.IDataObject dataObj=GetInput("Input");
-				SetOutput("Output",dataObj,true);
+				SetOutput("Output",GetInput("Input"),true);
 				return;
 			}
 
