@@ -49,7 +49,7 @@ namespace Jaldefen.Mve.Numerics {
     public void ReadData(XmlTextReader xmlTextReader) {
       string[] readTokens;
 
-      readTokens = xmlTextReader.ReadString().Trim().Split((char)' ');
+      readTokens = xmlTextReader.ReadString().Trim().Split(' ');
       X = double.Parse(readTokens[0], Globals.nfi);
       Y = double.Parse(readTokens[1], Globals.nfi);
     }

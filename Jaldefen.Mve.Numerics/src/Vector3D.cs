@@ -72,7 +72,7 @@ namespace Jaldefen.Mve.Numerics {
       NumberFormatInfo provider = new CultureInfo("en-US", false).NumberFormat;
       string[] readTokens;
 
-      readTokens = xmlTextReader.ReadString().Trim().Split((char)' ');
+      readTokens = xmlTextReader.ReadString().Trim().Split(' ');
       X = double.Parse(readTokens[0], provider);
       Y = double.Parse(readTokens[1], provider);
       Z = double.Parse(readTokens[2], provider);
