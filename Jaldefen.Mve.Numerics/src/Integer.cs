@@ -25,9 +25,7 @@ namespace Jaldefen.Mve.Numerics {
     /// <param name="xmlTextReader">XmlTextReader from which we
     /// are deserializing.</param>
     public void ReadData(XmlTextReader xmlTextReader) {
-      string readText = xmlTextReader.ReadString().Trim();
-
-      Value = int.Parse(readText, Globals.nfi);
+      Value = int.Parse(xmlTextReader.ReadString().Trim(), Globals.nfi);
     }
     /// <summary>
     /// Performs the serialization of the Integer structure to XmlTextWriter.

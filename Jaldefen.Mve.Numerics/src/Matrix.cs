@@ -76,16 +76,13 @@ namespace Jaldefen.Mve.Numerics
     public void ReadData(XmlTextReader xmlTextReader) {
       // the reader stands on the element that holds the matrix
       xmlTextReader.ReadStartElement();
-      string width_str = xmlTextReader.ReadElementString("Width");
-      width = int.Parse(width_str, Globals.nfi);
-      string height_str = xmlTextReader.ReadElementString("Height");
-      height = int.Parse(height_str, Globals.nfi);
+      width = int.Parse(xmlTextReader.ReadElementString("Width"), Globals.nfi);
+      height = int.Parse(xmlTextReader.ReadElementString("Height"), Globals.nfi);
       if (width < 0 || height < 0 || (width > 0 && height > int.MaxValue / width))
         throw new XmlException("Invalid matrix dimensions.");
       matrix = new double[height*width];
       for (int i = 0; i < height; i++) {
-        string readText = xmlTextReader.ReadElementString("Row");
-        string[] readTokens = readText.Split(new char[] { ' ' }, width);
+        string[] readTokens = xmlTextReader.ReadElementString("Row").Split(new char[] { ' ' }, width);
         for (int j = 0; j < width; j++) {
           matrix[i*width+j] = double.Parse(readTokens[j], Globals.nfi);
         }

@@ -29,9 +29,7 @@ namespace Jaldefen.Mve.Numerics {
     /// <param name="xmlTextReader">XmlTextReader from which we
     /// are deserializing.</param>
     public void ReadData(XmlTextReader xmlTextReader) {
-      string readText = xmlTextReader.ReadString().Trim();
-			
-      Value = double.Parse(readText, Globals.nfi);
+      Value = double.Parse(xmlTextReader.ReadString().Trim(), Globals.nfi);
     }
     /// <summary>
     /// Performs the serialization of the Scalar structure to XmlTextWriter.

@@ -99,8 +99,7 @@ namespace Jaldefen.Mve.Numerics
                     {
                         foreach (double x in ((VectorND)vect).Values)
                         {
-                            double d = (double)x;
-                            config.InnerText += d.ToString(Globals.nfi) + " ";
+                            config.InnerText += x.ToString(Globals.nfi) + " ";
                         }
                         break;
                     }
