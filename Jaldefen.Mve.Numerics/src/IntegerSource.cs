@@ -47,7 +47,7 @@ namespace Jaldefen.Mve.Numerics {
     /// <summary>
     /// Random instance
     /// </summary>
-    System.Random r = new System.Random();
+    System.Random random = new System.Random();
 
     /// <summary>
     /// Random seed, negative means non-deterministic
@@ -63,9 +63,9 @@ namespace Jaldefen.Mve.Numerics {
       set {
         randomSeed = value;
         if (randomSeed < 0) {
-          r = new System.Random();
+          random = new System.Random();
         } else {
-          r = new System.Random(randomSeed);
+          random = new System.Random(randomSeed);
         }
       }
     }
@@ -103,9 +103,9 @@ namespace Jaldefen.Mve.Numerics {
       }
       if (randomize) {
         if (val > 0) {
-          output = new Integer(r.Next(val));
+          output = new Integer(random.Next(val));
         } else {
-          output = new Integer(r.Next());
+          output = new Integer(random.Next());
         }
         ProgressInfo(1);
         SetOutput("Integer", output, false);
