@@ -86,14 +86,14 @@ namespace Jaldefen.Mve.Numerics
             switch (vect.GetType().Name)
             {
                 case "Vector2D":
-                    Vector2D tmp2 = (Vector2D)vect;
-                    config.InnerText = tmp2.X.ToString(Globals.nfi)
-                        + " " + tmp2.Y.ToString(Globals.nfi);
+                    Vector2D vector2D = (Vector2D)vect;
+                    config.InnerText = vector2D.X.ToString(Globals.nfi)
+                        + " " + vector2D.Y.ToString(Globals.nfi);
                     break;
                 case "Vector3D":
-                    Vector3D tmp3 = (Vector3D)vect;
-                    config.InnerText = tmp3.X.ToString(Globals.nfi) + " "
-                        + tmp3.Y.ToString(Globals.nfi) + " " + tmp3.Z.ToString(Globals.nfi);
+                    Vector3D vector3D = (Vector3D)vect;
+                    config.InnerText = vector3D.X.ToString(Globals.nfi) + " "
+                        + vector3D.Y.ToString(Globals.nfi) + " " + vector3D.Z.ToString(Globals.nfi);
                     break;
                 case "VectorND":
                     {
