@@ -42,16 +42,16 @@ namespace Jaldefen.Mve.Numerics
         /// <param name="config">Xml element which contains the config string.</param>
         public override void ReadConfig(XmlElement config)
         {
-            string[] s;
+            string[] tokens;
             VectorND vect;
 
-            s = config.InnerText.Trim().Split(' ');
-            if (s.Length == 1 && s[0].Length < 1) return;
-            vect = new VectorND(new double[s.Length]);
+            tokens = config.InnerText.Trim().Split(' ');
+            if (tokens.Length == 1 && tokens[0].Length < 1) return;
+            vect = new VectorND(new double[tokens.Length]);
             try
             {
                 int i = 0;
-                foreach (string d in s)
+                foreach (string d in tokens)
                 {
                     vect[i] = double.Parse(d, Globals.nfi);
                     i++;

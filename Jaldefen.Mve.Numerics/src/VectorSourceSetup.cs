@@ -79,24 +79,24 @@ namespace Jaldefen.Mve.Numerics
         public override bool OnOkClick()
         {
             string type = (string)typeBox.SelectedItem;
-            string[] s = valuesBox.Text.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-            VectorND vect = new VectorND(new double[s.Length]);
-            for (int i = 0; i < s.Length; i++)
+            string[] tokens = valuesBox.Text.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            VectorND vect = new VectorND(new double[tokens.Length]);
+            for (int i = 0; i < tokens.Length; i++)
             {
                 double d;
-                if (!double.TryParse(s[i], System.Globalization.NumberStyles.Float, Globals.nfi, out d))
+                if (!double.TryParse(tokens[i], System.Globalization.NumberStyles.Float, Globals.nfi, out d))
                 {
-                    MessageBox.Show(this, "\"" + s[i] + "\" is not a number.", "VectorSource");
+                    MessageBox.Show(this, "\"" + tokens[i] + "\" is not a number.", "VectorSource");
                     return false;
                 }
                 vect[i] = d;
             }
 
             int count = type == "Vector2D" ? 2 : type == "Vector3D" ? 3 : 0;
-            if (count > 0 ? s.Length != count : s.Length == 0)
+            if (count > 0 ? tokens.Length != count : tokens.Length == 0)
             {
                 MessageBox.Show(this, type + " needs " + (count > 0 ? count.ToString() : "at least one")
-                    + " components, " + s.Length + " given.", "VectorSource");
+                    + " components, " + tokens.Length + " given.", "VectorSource");
                 return false;
             }
             switch (type)
