@@ -74,11 +74,11 @@ namespace Jaldefen.Mve.Elementals
 			this.button1.Text = "...";
 			this.button1.Click += new System.EventHandler(this.button1_Click);
 			// 
-			// XmlLoaderSetup
+			// XmlSaverSetup
 			// 
 			this.Controls.Add(this.button1);
 			this.Controls.Add(this.textBox1);
-			this.Name = "XmlLoaderSetup";
+			this.Name = "XmlSaverSetup";
 			this.Size = new System.Drawing.Size(240, 24);
 			this.ResumeLayout(false);
 
