@@ -73,7 +73,7 @@ namespace Jaldefen.Mve.MapEditor {
 			this.image = (Bitmap) this.defaultImage.Clone();
 			// Position -1 means follow the module; otherwise the two are added mod 4. For example,
 			// position 3 on module 2 gives 1, a 90° turn. Case 0 leaves the image unrotated.
-			int orientation = (int) port.Position;
+			int orientation = port.Position;
 			if (orientation == -1)
 				orientation = moduleOrientation;
 			else

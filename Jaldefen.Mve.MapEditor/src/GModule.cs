@@ -124,7 +124,7 @@ namespace Jaldefen.Mve.MapEditor
 			gPort.Parent = this;
 
 			// spocitat pozici, orderer a zapsat do tabulky permutaci
-			int position = (int)gPort.Port.Position;
+			int position = gPort.Port.Position;
 
 			if (position == -1)
 			{
@@ -279,7 +279,7 @@ namespace Jaldefen.Mve.MapEditor
 					GPort gPort = (GPort)(control);
 
 					// kdyz je pozice nastavena auto, tak vezmi prirazenou pozici
-					int position = (int)gPort.Port.Position;
+					int position = gPort.Port.Position;
 
 					if (position == -1)
 					{

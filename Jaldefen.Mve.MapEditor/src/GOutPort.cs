@@ -66,7 +66,7 @@ namespace Jaldefen.Mve.MapEditor
       // The image is rebuilt from a clone of the default each time, so rotations never add up
       // across repeated orientation changes.
       image = (Bitmap)defaultImage.Clone();
-      int ctmpp = (int)port.Position;
+      int ctmpp = port.Position;
       // A position of -1 takes the module orientation directly as the rotation step.
       if (ctmpp == -1) {
         ctmpp = moduleOrientation;

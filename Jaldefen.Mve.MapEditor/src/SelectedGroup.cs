@@ -298,7 +298,7 @@ namespace Jaldefen.Mve.MapEditor
                 //ošetření na samotný GPort (samotného modulu)
                 if (p is GPort gPort)
                 {
-                    int plain = (int)gPort.Port.Position;
+                    int plain = gPort.Port.Position;
                     if (plain == -1)    //if je position nastavena na NULL
                         plain = gModule.Orientation % 2;
                     else
@@ -362,7 +362,7 @@ namespace Jaldefen.Mve.MapEditor
             foreach (GControlPoint gControlPoint in gControlPoints)
             {
                 try{
-                        gMap.RemoveControlPoint((GControlPoint)gControlPoint);  //odstranenni bodu
+                        gMap.RemoveControlPoint(gControlPoint);  //odstranenni bodu
                 }
                 catch(Exception e){ MapEditor.ErrorDialog(gMap.MapEditor, e, ExceptionState.Error); }
             }
@@ -372,7 +372,7 @@ namespace Jaldefen.Mve.MapEditor
             foreach (GConnection gConnection in gConnections)
             {
                 try{
-                    gMap.RemoveConnection((GConnection)gConnection); 	    //odstraneni spoju
+                    gMap.RemoveConnection(gConnection); 	    //odstraneni spoju
                 }
                 catch(Exception e){ MapEditor.ErrorDialog(gMap.MapEditor, e, ExceptionState.Error); }
             }
@@ -523,7 +523,7 @@ namespace Jaldefen.Mve.MapEditor
 
                     //nakopíruje oznaèené vrcholy
                     ArrayList points = new ArrayList();
-                    for (int i = 0; i < gConnection.Count; i++) if (gControlPoints.Contains(gConnection[i])) points.Add((Point)gConnection[i].Point);
+                    for (int i = 0; i < gConnection.Count; i++) if (gControlPoints.Contains(gConnection[i])) points.Add(gConnection[i].Point);
                     connectionCopy.points = points.ToArray(typeof(Point)) as Point[]; ;
                     mapCopy.connections.Add(connectionCopy);
                 }
