@@ -190,12 +190,10 @@ namespace Jaldefen.Mve.MapEditor
 		
 		internal void RemoveModule(GModule gModule)
 		{
-			Control c;
 			GConnection gConnection;
 		
-			foreach(Control item in gModule.Controls)
+			foreach(Control c in gModule.Controls)
 			{
-				c = item;
 				if(c is GInPort)
 				{
 					gConnection = ((GInPort)c).Link;
@@ -378,10 +376,8 @@ namespace Jaldefen.Mve.MapEditor
 					}
 				}
 
-				GConnection gConnection;
-				foreach(object item in gConnections)
+				foreach(GConnection gConnection in gConnections)
 				{
-					gConnection = (GConnection)item;
 					if(gConnection.IsVirtualConnection())
 					{
 						foreach(GOutPort gOutPort in gOutPorts)

@@ -248,8 +248,7 @@ namespace Jaldefen.Mve.MapEditor
 					break;
 
 				case PortChangeType.Remove :
-					GPort gPortR = FindPort (port);
-					RemovePort (gPortR);
+					RemovePort (FindPort (port));
 					break;
 
 				case PortChangeType.RenameType :

@@ -438,25 +438,23 @@ namespace Jaldefen.Mve.MapEditor
 								try
 								{
 									Jaldefen.Mve.Core.Module instance = (Jaldefen.Mve.Core.Module)Activator.CreateInstance(type);
-									ICollection tmpport= instance.InPorts;
 									if (instance.InPorts.Count == 0)
 									{
 										modulesInfoInport.Add("(no/unknown input ports)|" + type.FullName, type);
 									}
 									else
 									{
-										foreach (Port port in tmpport)
+										foreach (Port port in instance.InPorts)
 										{
 											string info = GetTypeHierarchy(port.PortType);
 											modulesInfoInport[info + "|" + type.FullName] = type;
 										}
 									}
-									tmpport = instance.OutPorts;
 									if (instance.OutPorts.Count == 0)
 										modulesInfoOutport.Add("(no/unknown output ports)|" + type.FullName, type);
 									else
 									{
-										foreach (Port port in tmpport)
+										foreach (Port port in instance.OutPorts)
 										{
 											string info = GetTypeHierarchy(port.PortType);
 											modulesInfoOutport[info + "|" + type.FullName] = type;
