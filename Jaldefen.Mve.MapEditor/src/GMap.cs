@@ -840,7 +840,7 @@ namespace Jaldefen.Mve.MapEditor
 						(mouseLocation.X - _controlPointPosition.X) * 
 						(mouseLocation.X - _controlPointPosition.X) + 
 						(mouseLocation.Y - _controlPointPosition.Y) * 
-						(mouseLocation.Y - _controlPointPosition.Y)) > 12)
+						(mouseLocation.Y - _controlPointPosition.Y)) > GConnection.MIN_DRAG_DISTANCE)
 					{
 						try
 						{

@@ -331,17 +331,17 @@ namespace Jaldefen.Mve.MapEditor
 
 			
 			// zvetsit na maximalni rozmery pro obsazeni vsech portu
-			if (width < 94)
-				width = 94;
+			if (width < GContent.WIDTH)
+				width = GContent.WIDTH;
 
-			if (height < 82)
-				height = 82;
+			if (height < GContent.HEIGHT)
+				height = GContent.HEIGHT;
 
 			// pole na preventivni odsazeni poli
-			int[] edge = {al[0].Count > 0 ? 11 : 1,
-				             al[1].Count > 0 ? 11 : 1,
-				             al[2].Count > 0 ? 11 : 1,
-				             al[3].Count > 0 ? 11 : 1};
+			int[] edge = {al[0].Count > 0 ? 11 : SIZE_EDGE,
+				             al[1].Count > 0 ? 11 : SIZE_EDGE,
+				             al[2].Count > 0 ? 11 : SIZE_EDGE,
+				             al[3].Count > 0 ? 11 : SIZE_EDGE};
 
 			// nastaveni zvetsenych rozmeru, zarovnat obsah na stred
 			Width = edge[0] + width + edge[2];
