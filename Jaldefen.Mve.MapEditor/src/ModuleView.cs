@@ -508,7 +508,7 @@ namespace Jaldefen.Mve.MapEditor
 		protected override void OnLocationChanged(EventArgs evn)
 		{
 			base.OnLocationChanged(evn);
-            if (mapEditor != null) mapEditor.MEConfig.SetWindowPosition("moduleview-window", Location);
+            if (mapEditor != null) mapEditor.MEConfig.SetWindowPosition(MEConfig.MODULE_VIEW, Location);
 		}
 
 		protected override void OnSizeChanged(EventArgs evn)
@@ -517,7 +517,7 @@ namespace Jaldefen.Mve.MapEditor
 			
 			treeViewNamespace.Size = ClientSize - (Size)treeViewNamespace.Location - new Size(10, 11);
 
-            if (mapEditor != null) mapEditor.MEConfig.SetWindowSize("moduleview-window", Size);
+            if (mapEditor != null) mapEditor.MEConfig.SetWindowSize(MEConfig.MODULE_VIEW, Size);
 		}
 
 		protected override void OnClosing(CancelEventArgs evn)

@@ -725,7 +725,7 @@ namespace Jaldefen.Mve.MapEditor
                 }
 
                 //vytvoøí jméno nové grupy
-                string name = gMap.MapModule.FindNonDupliciteName("Group", false);
+                string name = gMap.MapModule.FindNonDupliciteName(GMap.DEFAULT_GROUP_NAME, false);
 
                 //pøidá grupu do grupy
                 gMap.MapModule.CreateGroup(name, names);
