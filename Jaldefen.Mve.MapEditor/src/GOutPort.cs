@@ -25,15 +25,15 @@ namespace Jaldefen.Mve.MapEditor
 
     internal GOutPort(GModule gModule, Jaldefen.Mve.Core.OutPort outPort) :
                                                             base (gModule, outPort) {
-      string i;
+      string path;
       // The icon is loaded from a resource embedded next to this type, and EvokeUpdate picks which
       // of the two bitmaps is used.
       if (outPort.EvokeUpdate) {
-        i = "port_ra.bmp";
+        path = "port_ra.bmp";
       } else {
-        i = "port_rn.bmp";
+        path = "port_rn.bmp";
       }
-      defaultImage = new Bitmap(GetType(), i);
+      defaultImage = new Bitmap(GetType(), path);
     }
 
     /// <summary>
@@ -66,17 +66,17 @@ namespace Jaldefen.Mve.MapEditor
       // The image is rebuilt from a clone of the default each time, so rotations never add up
       // across repeated orientation changes.
       image = (Bitmap)defaultImage.Clone();
-      int ctmpp = port.Position;
+      int orientation = port.Position;
       // A position of -1 takes the module orientation directly as the rotation step.
-      if (ctmpp == -1) {
-        ctmpp = moduleOrientation;
+      if (orientation == -1) {
+        orientation = moduleOrientation;
       }
       else {
         // For example, position 1 with orientation 2 gives (1 + 2 + 2) % 4 = 1, a 90 degree turn;
         // the +2 adds a half turn before the wrap.
-        ctmpp = (ctmpp + moduleOrientation + 2) % 4;  // clockwise
+        orientation = (orientation + moduleOrientation + 2) % 4;  // clockwise
       }
-      switch (ctmpp) {
+      switch (orientation) {
         case 1:  // 90 deg
           image.RotateFlip(RotateFlipType.Rotate90FlipNone);
           break;

@@ -600,10 +600,10 @@ namespace Jaldefen.Mve.MapEditor
 				}
 				try
 				{
-					GModule tmp=activeMap.AddModule(name.Text, selectedType);
-                    activeMap.Controls.SetChildIndex(tmp, 0);
+					GModule gModule=activeMap.AddModule(name.Text, selectedType);
+                    activeMap.Controls.SetChildIndex(gModule, 0);
 					activeMap.SelectedGroup.UnselectAll();
-                    activeMap.SelectedGroup.SelectModule(tmp);
+                    activeMap.SelectedGroup.SelectModule(gModule);
                     activeMap.Refresh();
 					Control.ControlCollection cons = treeeViewTab.SelectedTab.Controls;
 					TreeView cView;

@@ -210,7 +210,7 @@ namespace Jaldefen.Mve.MapEditor
         //Funkce aktualizuje seznamy pro daný výřez [x1,y1,x2,y2] s použitím CTRL
         private void MouseSelection_CTRL(int x1, int y1, int x2, int y2) 
         {
-            bool b1, b2;
+            bool selectConnection, pointInside;
             Point a1, a2;
 
             int X1 = x1 - gMap.AutoScrollPosition.X;
@@ -233,13 +233,13 @@ namespace Jaldefen.Mve.MapEditor
             //prohledá spojnice i body
             foreach (GConnection gConnectionX in gMap.GConnections)
             {
-                b1 = true;
+                selectConnection = true;
                 for (int k = 0; k < gConnectionX.Count; k++)
                 {
-                    b2 = gConnectionX[k].X >= X1 && gConnectionX[k].X <= X2 && gConnectionX[k].Y >= Y1 && gConnectionX[k].Y <= Y2;
-                    b1 &= b2;
+                    pointInside = gConnectionX[k].X >= X1 && gConnectionX[k].X <= X2 && gConnectionX[k].Y >= Y1 && gConnectionX[k].Y <= Y2;
+                    selectConnection &= pointInside;
 
-                    if (lastGControlPoints.Contains(gConnectionX[k]) ^ b2) { if (!gControlPoints.Contains(gConnectionX[k])) gControlPoints.Add(gConnectionX[k]); }
+                    if (lastGControlPoints.Contains(gConnectionX[k]) ^ pointInside) { if (!gControlPoints.Contains(gConnectionX[k])) gControlPoints.Add(gConnectionX[k]); }
                     else gControlPoints.Remove(gConnectionX[k]);
                 }
 
@@ -247,7 +247,7 @@ namespace Jaldefen.Mve.MapEditor
                 a2 = gConnectionX.GOutPort.PinOnMap;
 
                 if (lastGConnections.Contains(gConnectionX) ^ (
-                    b1 &&
+                    selectConnection &&
                     a1.X >= x1 && a1.X <= x2 && a1.Y >= y1 && a1.Y <= y2 &&
                     a2.X >= x1 && a2.X <= x2 && a2.Y >= y1 && a2.Y <= y2
                     ))
