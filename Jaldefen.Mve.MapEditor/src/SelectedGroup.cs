@@ -604,7 +604,7 @@ namespace Jaldefen.Mve.MapEditor
 
 
             //seznam pro pøidávání do selection, pro modul ve skupinì (vnoøené skupiny)
-            ArrayList nonVisibleConnections = new ArrayList(30);
+            ArrayList visibleConnections = new ArrayList(30);
 
             bool found;
             do
@@ -635,7 +635,7 @@ namespace Jaldefen.Mve.MapEditor
                                 //vytvoøí control pointy
                                 foreach (Point p in connectionCopy.points) inPort.Path.Add(new ControlPoint(p + (Size)offset));
 
-                                if (connectionCopy.visible)  nonVisibleConnections.Add(new object[] { module1, module2, inPort, outPort });
+                                if (connectionCopy.visible)  visibleConnections.Add(new object[] { module1, module2, inPort, outPort });
 
                                 //zruší spoj z pracovního seznamu
                                 list.Remove(connectionCopy);
@@ -684,7 +684,7 @@ namespace Jaldefen.Mve.MapEditor
 
 
             //3) v GUI vytvoøí spoje a vektory
-            foreach (object[] o in nonVisibleConnections)
+            foreach (object[] o in visibleConnections)
             {
                 GInPort  gInPort  = gMap.FindModule(o[0] as Module).FindPort(o[2] as Port) as GInPort;
                 GOutPort gOutPort = gMap.FindModule(o[1] as Module).FindPort(o[3] as Port) as GOutPort;
