@@ -480,10 +480,10 @@ namespace Jaldefen.Mve.MapEditor
 				gModule.GMap.Refresh();
 				return true;
 			}
-			catch(MveException evn)
+			catch(MveException ex)
 			{
 				if ( warn )
-					MapEditor.ErrorDialog(gModule.GMap.MapEditor, evn, ExceptionState.Warning);
+					MapEditor.ErrorDialog(gModule.GMap.MapEditor, ex, ExceptionState.Warning);
 				// selects the text so the user can rewrite it if necessary
 				edit.SelectAll();
 				return false;
@@ -526,9 +526,9 @@ namespace Jaldefen.Mve.MapEditor
 				setup.ShowDialog(this);
 				setup.Dispose();
 			}
-			catch(Exception evnx)
+			catch(Exception ex)
 			{
-				MapEditor.ErrorDialog(gModule.GMap.MapEditor, evnx, ExceptionState.Error);
+				MapEditor.ErrorDialog(gModule.GMap.MapEditor, ex, ExceptionState.Error);
 			}
 		}
 		private void itemGroupSetup_Click(object sender, EventArgs evn)
@@ -546,9 +546,9 @@ namespace Jaldefen.Mve.MapEditor
 			{
 				gModule.GMap.MapModule.DisposeGroup(gModule.Module.Name);
 			}
-			catch(Exception evnx)
+			catch(Exception ex)
 			{
-				MapEditor.ErrorDialog(gModule.GMap.MapEditor, evnx, ExceptionState.Error);
+				MapEditor.ErrorDialog(gModule.GMap.MapEditor, ex, ExceptionState.Error);
 			}
 			gModule.GMap.ReconstructMap();
 		}
@@ -567,9 +567,9 @@ namespace Jaldefen.Mve.MapEditor
 					gModule.GMap.RemoveModule(gModule);
 					gModule.GMap.Refresh();
 				}
-				catch(Exception evnx)
+				catch(Exception ex)
 				{
-					MapEditor.ErrorDialog(gModule.GMap.MapEditor, evnx, ExceptionState.Error);
+					MapEditor.ErrorDialog(gModule.GMap.MapEditor, ex, ExceptionState.Error);
 				}
 			}
 		}
@@ -586,9 +586,9 @@ namespace Jaldefen.Mve.MapEditor
 				aboutdlg.ShowDialog(this);
 				aboutdlg.Dispose();
 			}
-			catch(Exception evnx)
+			catch(Exception ex)
 			{
-				MapEditor.ErrorDialog(gModule.GMap.MapEditor, evnx, ExceptionState.Error);
+				MapEditor.ErrorDialog(gModule.GMap.MapEditor, ex, ExceptionState.Error);
 			}
 		}
 
