@@ -54,18 +54,18 @@ namespace Jaldefen.Mve.MapEditor
 				this.helpDirectories = new string[] {"./helps", "./mmdoc"};
 
 			// Nacteme historii otevrenych map
-			string[] tmp = this.GetItems(HISTORY_OPENED_MAPS);
-			if(tmp != null)
+			string[] items = this.GetItems(HISTORY_OPENED_MAPS);
+			if(items != null)
 			{
-				foreach (string x in tmp)
+				foreach (string x in items)
 					this.InsertMapIntoHistory(x);
 			}
 
 			// Nactemeadresar posledni otevrene mapy
-			if((tmp=this.GetItems(LAST_MAPDIR))==null)
+			if((items=this.GetItems(LAST_MAPDIR))==null)
 				this.lastMapDir = ".";
 			else
-				this.lastMapDir = tmp[0];
+				this.lastMapDir = items[0];
 		}
 
 	
@@ -96,13 +96,13 @@ namespace Jaldefen.Mve.MapEditor
 		/// <returns>Vrati true, kdyz je okno zobrazeno. Jinak false.</returns>
 		internal bool IsWindowDiplayed(string name, bool initial)
 		{
-			Hashtable tmp;
-			if((tmp = this.GetNamedItems(name))!=null)
+			Hashtable items;
+			if((items = this.GetNamedItems(name))!=null)
 			{
 				try
 				{
-					if(tmp.Contains("display"))
-						initial = Convert.ToBoolean(tmp["display"]);
+					if(items.Contains("display"))
+						initial = Convert.ToBoolean(items["display"]);
 				}
 				catch (Exception)
 				{
@@ -139,15 +139,15 @@ namespace Jaldefen.Mve.MapEditor
 		/// <returns>Pozice zobrazovaciho okna.</returns>
 		internal Point GetWindowPosition(string name, Point initial)
 		{
-			Hashtable tmp;
-			if((tmp = this.GetNamedItems(name))!=null)
+			Hashtable items;
+			if((items = this.GetNamedItems(name))!=null)
 			{
 				try
 				{
-					if(tmp.Contains("positionx") && tmp.Contains("positiony"))
+					if(items.Contains("positionx") && items.Contains("positiony"))
 					{
-						initial.X = Convert.ToInt16(tmp["positionx"]);
-						initial.Y = Convert.ToInt16(tmp["positiony"]);
+						initial.X = Convert.ToInt16(items["positionx"]);
+						initial.Y = Convert.ToInt16(items["positiony"]);
 					}
 				}
 				catch (Exception)
@@ -188,15 +188,15 @@ namespace Jaldefen.Mve.MapEditor
 		/// <returns>Velikost zobrazovaciho okna.</returns>
 		internal Size GetWindowSize(string name, Size initial)
 		{
-			Hashtable tmp;
-			if((tmp = this.GetNamedItems(name))!=null)
+			Hashtable items;
+			if((items = this.GetNamedItems(name))!=null)
 			{
 				try
 				{
-					if(tmp.Contains("width") && tmp.Contains("height"))
+					if(items.Contains("width") && items.Contains("height"))
 					{
-						initial.Width = Convert.ToInt16(tmp["width"]);
-						initial.Height = Convert.ToInt16(tmp["height"]);
+						initial.Width = Convert.ToInt16(items["width"]);
+						initial.Height = Convert.ToInt16(items["height"]);
 					}
 				}
 				catch (Exception)
