@@ -153,6 +153,8 @@ namespace Jaldefen.Mve.Tests
 			Probe c = (Probe)map.AddModule("c", typeof(Probe));
 			Link(map, a, "out", b, "in");
 			Link(map, b, "out", c, "in");
+			a.Position = new Point(40, 60);
+			b.Position = new Point(260, 60);
 			ModuleGroup group = map.CreateGroup("g", new[] { "a", "b" });
 			Assert.Equal(new object[] { a.GetInPort("in") }, new ArrayList(group.InPorts).ToArray());
 			Assert.Equal(new object[] { b.GetOutPort("out") }, new ArrayList(group.OutPorts).ToArray());
@@ -160,7 +162,9 @@ namespace Jaldefen.Mve.Tests
 			Assert.False(group.ContainsInPort(b.GetInPort("in")));
 			Run(map);
 			Assert.Equal(1, c.Runs);
+			group.Position = new Point(440, 260);
 			map.DisposeGroup("g");
+			Assert.Equal(new[] { new Point(440, 260), new Point(660, 260) }, new[] { a.Position, b.Position });
 			Assert.False(a.IsInGroup);
 			Assert.Null(map.GetModule("g"));
 		}

@@ -188,8 +188,17 @@ namespace Jaldefen.Mve.Core
 		public void DisposeGroup(string groupName)
 		{
 			ModuleGroup group = (ModuleGroup)GetModule(groupName);
+			int left = int.MaxValue, top = int.MaxValue;
 			foreach (Module module in group.Modules)
+			{
+				left = Math.Min(left, module.Position.X);
+				top = Math.Min(top, module.Position.Y);
+			}
+			foreach (Module module in group.Modules)
+			{
+				module.Position = new Point(module.Position.X + group.Position.X - left, module.Position.Y + group.Position.Y - top);
 				module.group = group.group;
+			}
 			if (group.group != null)
 			{
 				group.group.Modules.Remove(group);
