@@ -168,19 +168,16 @@ namespace Jaldefen.Mve.Core
 			ModuleGroup group = new ModuleGroup();
 			group.name = name;
 			CheckName(name);
-			Point position = Point.Empty;
 			foreach (string moduleName in moduleNames)
 			{
 				Module module = GetModule(moduleName);
 				if (module == null)
 					throw new MveException((Module)null, "No module " + moduleName + " in the map.");
-				position = group.Modules.Count == 0 ? module.Position
-					: new Point(Math.Min(position.X, module.Position.X), Math.Min(position.Y, module.Position.Y));
 				group.Modules.Add(module);
 			}
 			foreach (Module module in group.Modules)
 				module.group = group;
-			group.Position = position;
+			group.Position = TopLeft(group.Modules);
 			modules.Add(group);
 			return group;
 		}
@@ -188,15 +185,10 @@ namespace Jaldefen.Mve.Core
 		public void DisposeGroup(string groupName)
 		{
 			ModuleGroup group = (ModuleGroup)GetModule(groupName);
-			int left = int.MaxValue, top = int.MaxValue;
+			Size moved = (Size)group.Position - (Size)TopLeft(group.Modules);
 			foreach (Module module in group.Modules)
 			{
-				left = Math.Min(left, module.Position.X);
-				top = Math.Min(top, module.Position.Y);
-			}
-			foreach (Module module in group.Modules)
-			{
-				module.Position = new Point(module.Position.X + group.Position.X - left, module.Position.Y + group.Position.Y - top);
+				module.Position += moved;
 				module.group = group.group;
 			}
 			if (group.group != null)
@@ -205,6 +197,18 @@ namespace Jaldefen.Mve.Core
 				group.group.Modules.AddRange(group.Modules);
 			}
 			modules.Remove(group);
+		}
+
+		/// <summary>The top-left of the modules' positions: where a group of them stands when it is made.</summary>
+		private static Point TopLeft(ArrayList modules)
+		{
+			Point position = Point.Empty;
+			for (int i = 0; i < modules.Count; i++)
+			{
+				Point next = ((Module)modules[i]).Position;
+				position = i == 0 ? next : new Point(Math.Min(position.X, next.X), Math.Min(position.Y, next.Y));
+			}
+			return position;
 		}
 
 		#endregion
